@@ -1,0 +1,7 @@
+namespace LanteLor.Models
+{
+    public interface IRemediationStep
+    {
+        int Index { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using Redux;
+
+namespace LanteLor.State.Actions
+{
+    public class PerformHealthCheckAction : IAction
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace LanteLor.Apps
+{
+    public class Client
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace AutoUpdateService.Appcast
+{
+    public interface IAppcastDataModel
+    {
+        ApplicationDataModel Application { get; }
+    }
+}

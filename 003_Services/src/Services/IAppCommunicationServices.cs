@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace AutoUpdateService.Services
+{
+    public interface IAppCommunicationService
+    {
+        Task<bool> CloseDeviceHealthApp();
+
+        Task<bool> TriggerUpdateNotification();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace AutoUpdateService.Services
+{
+    public interface IUpdaterService
+    {
+        Task<bool> Update(string appcastUrl, string currentAppVersion);
+    }
+}
