@@ -1,0 +1,6 @@
+namespace LanteLorLibrary
+{
+    internal static class Placeholder
+    {
+    }
+}
