@@ -1,6 +1,0 @@
-namespace LanteLorLibrary
-{
-    internal static class Placeholder
-    {
-    }
-}
