@@ -1,0 +1,7 @@
+namespace LanteLorLibrary.Utilities
+{
+    public interface IThread
+    {
+        void Sleep(int millisecondsTimeout);
+    }
+}

@@ -1,0 +1,11 @@
+using System.IO;
+
+namespace LanteLorLibrary.Utilities.Services
+{
+    public interface IHashingService
+    {
+        byte[] ComputeSha256Hash(Stream stream);
+
+        byte[] ComputeSha256Hash(byte[] data);
+    }
+}

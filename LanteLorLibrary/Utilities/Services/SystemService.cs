@@ -1,0 +1,29 @@
+using System;
+using System.Linq;
+
+namespace LanteLorLibrary.Utilities.Services
+{
+    public class SystemService : ISystemService
+    {
+        public bool Is64BitOperatingSystem()
+        {
+            return Environment.Is64BitOperatingSystem;
+        }
+
+        public string RetrieveOperatingSystemCaption(IWmiService wmiService)
+        {
+            var operatingSystem = wmiService.Query(@"root\CIMV2", "SELECT Caption FROM Win32_OperatingSystem").FirstOrDefault();
+            return operatingSystem?["Caption"] as string;
+        }
+
+        public string GetEnableServiceCommand(string serviceName)
+        {
+            return $"sc config \"{serviceName}\" start= auto && sc start \"{serviceName}\"";
+        }
+
+        public string GetDisableServiceCommand(string serviceName)
+        {
+            return $"sc config \"{serviceName}\" start= disabled && sc stop \"{serviceName}\"";
+        }
+    }
+}

@@ -1,0 +1,75 @@
+using LanteLorLibrary.Utilities.Services;
+using LanteLorLibrary.Utilities.Services.Certificates;
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace LanteLorLibrary.Web
+{
+    /// <summary>
+    /// The requests shared by the library's HTTP clients. The services that let a client check the process at the
+    /// other end of a local connection are optional (null when the client does not check).
+    /// </summary>
+    public abstract class BaseHTTPClient : IBaseHTTPClient
+    {
+        protected readonly ISerializeService SerializeService;
+        protected readonly IAuthenticodeCertificateService AuthenticodeCertificateService;
+        protected readonly IConnectionService ConnectionService;
+        protected readonly IProcessInfoService ProcessInfoService;
+        protected readonly IProcessService ProcessService;
+        protected readonly HttpClient HttpClient;
+
+        protected BaseHTTPClient(ISerializeService serializeService,
+            IAuthenticodeCertificateService authenticodeCertificateService,
+            IConnectionService connectionService,
+            IProcessInfoService processInfoService,
+            IProcessService processService,
+            HttpMessageHandler messageHandler)
+        {
+            SerializeService = serializeService;
+            AuthenticodeCertificateService = authenticodeCertificateService;
+            ConnectionService = connectionService;
+            ProcessInfoService = processInfoService;
+            ProcessService = processService;
+            HttpClient = new HttpClient(messageHandler);
+        }
+
+        public async Task<T> GetJson<T>(Uri uri, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            using (var response = await HttpClient.GetAsync(uri, cancellationToken))
+            {
+                response.EnsureSuccessStatusCode();
+                return SerializeService.ReadObjectFromBytes<T>(await response.Content.ReadAsByteArrayAsync());
+            }
+        }
+
+        public async Task<Stream> GetStream(Uri uri, CancellationToken cancellationToken)
+        {
+            var response = await HttpClient.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
+            try
+            {
+                response.EnsureSuccessStatusCode();
+                return await response.Content.ReadAsStreamAsync();
+            }
+            catch
+            {
+                response.Dispose();
+                throw;
+            }
+        }
+
+        public async Task<bool> Post(Uri uri, string origin, CancellationToken cancellationToken)
+        {
+            using (var request = new HttpRequestMessage(HttpMethod.Post, uri) { Content = new ByteArrayContent(new byte[0]) })
+            {
+                request.Headers.TryAddWithoutValidation("Origin", origin);
+                using (var response = await HttpClient.SendAsync(request, cancellationToken))
+                {
+                    return response.IsSuccessStatusCode;
+                }
+            }
+        }
+    }
+}
