@@ -16,13 +16,14 @@ namespace LanteLorLibrary.Utilities
     {
         public const string PathVariable = "LANTELOR_WINDOWS_HOST";
 
+        /// <summary>The host file named by the environment, else the one beside LanteLorLibrary.dll (before any shadow copy).</summary>
         public static string HostFilePath
         {
             get
             {
                 var path = Environment.GetEnvironmentVariable(PathVariable);
                 return string.IsNullOrEmpty(path)
-                    ? Path.Combine(Path.GetDirectoryName(typeof(WindowsHost).Assembly.Location), "windows-host.json")
+                    ? Path.Combine(Path.GetDirectoryName(new Uri(typeof(WindowsHost).Assembly.CodeBase).LocalPath), "windows-host.json")
                     : path;
             }
         }

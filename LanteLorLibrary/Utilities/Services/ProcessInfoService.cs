@@ -1,5 +1,4 @@
 using Common.Logging;
-using LanteLorLibrary.Utilities;
 
 namespace LanteLorLibrary.Utilities.Services
 {

@@ -1,4 +1,3 @@
-using LanteLorLibrary.Utilities;
 using System.Diagnostics;
 using System.Security.Principal;
 

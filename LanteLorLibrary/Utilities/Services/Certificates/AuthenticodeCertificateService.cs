@@ -1,7 +1,7 @@
 using Common.Logging;
 using LanteLorLibrary.Enums;
 using System;
-using System.Reflection;
+using System.Diagnostics;
 using System.Security.Cryptography.X509Certificates;
 
 namespace LanteLorLibrary.Utilities.Services.Certificates
@@ -26,7 +26,7 @@ namespace LanteLorLibrary.Utilities.Services.Certificates
 
         public AuthenticodeCertCheckResult CheckSignatureMatchesCurrentApp(string filePath)
         {
-            var appSigner = GetValidSignerCertificate(Assembly.GetEntryAssembly()?.Location);
+            var appSigner = GetValidSignerCertificate(new ProcessAdapter(Process.GetCurrentProcess()).FileName);
             if (appSigner == null)
             {
                 return AuthenticodeCertCheckResult.UpdaterUnsignedOrInvalid;
