@@ -1,6 +1,5 @@
 using AutoUpdateService.Appcast;
 using Common.Logging;
-using LanteLorLibrary.Extensions;
 using LanteLorLibrary.Utilities;
 using LanteLorLibrary.Utilities.Services;
 using System;

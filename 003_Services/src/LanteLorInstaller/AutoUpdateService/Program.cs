@@ -4,7 +4,6 @@ using Common.Logging.Configuration;
 using Common.Logging.Simple;
 using LanteLorLibrary.Configuration;
 using LanteLorLibrary.Enums;
-using LanteLorLibrary.Extensions;
 using LanteLorLibrary.Utilities;
 using LanteLorLibrary.Utilities.Services.Certificates;
 using LanteLorLibrary.Utilities.Services;
@@ -74,7 +73,7 @@ namespace AutoUpdateService
 
                 ProcessService = new ProcessService(null, null);
 
-                HttpClient = new DuoHTTPClient(serializeService, certificateService, null,
+                HttpClient = new ValnovanHTTPClient(serializeService, certificateService, null,
                     null, processInfoService, ProcessService, null);
 
                 AppCommunicationService = new AppCommunicationService(HttpClient, cancellationTokenSource.Token);

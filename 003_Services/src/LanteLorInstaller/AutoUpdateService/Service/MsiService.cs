@@ -1,5 +1,4 @@
 using LanteLorLibrary.Enums;
-using LanteLorLibrary.Extensions;
 using LanteLorLibrary.Utilities;
 using LanteLorLibrary.Utilities.Services;
 using LanteLorLibrary.Utilities.Services.Certificates;
