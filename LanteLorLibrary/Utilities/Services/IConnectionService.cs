@@ -1,3 +1,5 @@
+using System.Net;
+
 namespace LanteLorLibrary.Utilities.Services
 {
     /// <summary>
@@ -5,5 +7,11 @@ namespace LanteLorLibrary.Utilities.Services
     /// </summary>
     public interface IConnectionService
     {
+        /// <summary>
+        /// Finds the process that owns the TCP socket bound to localEndPoint and connected to remoteEndPoint
+        /// (0.0.0.0:0 for a listening socket).
+        /// </summary>
+        /// <returns>the process id, or null if no such socket exists</returns>
+        int? GetOwningProcessId(IPEndPoint localEndPoint, IPEndPoint remoteEndPoint);
     }
 }

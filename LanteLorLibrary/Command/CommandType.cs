@@ -1,0 +1,12 @@
+namespace LanteLorLibrary.Command
+{
+    public enum CommandType
+    {
+        HealthReport,
+        Status,
+        CloseApp,
+        NotifyUpdate,
+        Register,
+        ValnovanConnectAlert
+    }
+}
