@@ -65,7 +65,7 @@ namespace LanteLor.Tests.Update
                 }
 
                 var request = context.Request;
-                Requests.Enqueue($"{request.HttpMethod} {request.Url.AbsolutePath} {request.Headers["Origin"]}".TrimEnd());
+                Requests.Enqueue($"{request.HttpMethod} {request.Url.PathAndQuery} {request.Headers["Origin"]}".TrimEnd());
                 var found = Bodies.TryGetValue(request.Url.AbsolutePath, out var body) || request.HttpMethod == "POST";
                 context.Response.StatusCode = found ? 200 : 404;
                 context.Response.OutputStream.Write(body ?? new byte[0], 0, body?.Length ?? 0);

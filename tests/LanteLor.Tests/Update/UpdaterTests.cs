@@ -21,7 +21,7 @@ using Xunit;
 namespace LanteLor.Tests.Update
 {
     // The tests of the update service share the app's listener ports, the updater's registry key and the msiexec log.
-    [Collection("Updater")]
+    [Collection("LocalPorts")]
     public class NotificationTests
     {
         private readonly RegistryService registry = new RegistryService();
@@ -85,7 +85,7 @@ namespace LanteLor.Tests.Update
         }
     }
 
-    [Collection("Updater")]
+    [Collection("LocalPorts")]
     public class UpdaterServiceTests : IDisposable
     {
         private const string WindowsKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
@@ -223,7 +223,7 @@ namespace LanteLor.Tests.Update
         }
     }
 
-    [Collection("Updater")]
+    [Collection("LocalPorts")]
     public class MsiLogRotationTests
     {
         // MsiService's Windows path; under Mono it names a file of the current directory.
