@@ -1,6 +1,7 @@
 using Common.Logging;
 using System;
 using System.Diagnostics;
+using System.IO;
 
 namespace LanteLorLibrary.Utilities
 {
@@ -48,20 +49,20 @@ namespace LanteLorLibrary.Utilities
         /// </summary>
         public static bool IsRunningFromUnsupportedLocation(ProcessAdapter process)
         {
-            var programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            var programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + Path.DirectorySeparatorChar;
             return !process.FileName.StartsWith(programFiles, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
-        /// Refuses to run a service whose executable is not inside the Program Files folder.
+        /// Ends a service whose executable is not inside the Program Files folder.
         /// </summary>
         public static void EnsureServiceIsRunningFromProgramFiles()
         {
             var process = new ProcessAdapter(Process.GetCurrentProcess());
             if (IsRunningFromUnsupportedLocation(process))
             {
-                logger.Error($"The service is not running from Program Files ({process.FileName})");
-                throw new UnauthorizedAccessException("The service must run from Program Files");
+                logger.Error($"Running from unsupported install location ({process.FileName}).");
+                Environment.Exit(1);
             }
         }
     }
