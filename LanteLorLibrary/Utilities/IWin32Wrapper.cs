@@ -1,3 +1,5 @@
+using Microsoft.Win32.SafeHandles;
+
 namespace LanteLorLibrary.Utilities
 {
     /// <summary>
@@ -19,5 +21,11 @@ namespace LanteLorLibrary.Utilities
 
         /// <summary>OpenProcess and QueryFullProcessImageName: the full path of a process's executable, or null.</summary>
         string QueryFullProcessImageName(int processId);
+
+        /// <summary>GetNamedPipeClientProcessId: the process id of the client at the other end of a server pipe.</summary>
+        bool GetNamedPipeClientProcessId(SafePipeHandle pipe, out uint clientProcessId);
+
+        /// <summary>GetNamedPipeServerProcessId: the process id of the server at the other end of a client pipe.</summary>
+        bool GetNamedPipeServerProcessId(SafePipeHandle pipe, out uint serverProcessId);
     }
 }

@@ -3,11 +3,14 @@
 // - Authenticode signer read (CryptQueryObject): there is no code signing here; an existing file counts as signed by
 //   the one local test publisher whose PKCS #7 signature the host file holds, a missing file as unsigned.
 // - QueryFullProcessImageName: the executable of a process from /proc; for a Mono process, the assembly it runs.
+// - GetNamedPipeClientProcessId/GetNamedPipeServerProcessId: a named pipe on Mono is a Unix domain socket, whose
+//   handle is the socket's descriptor; the peer's process id is read from it with getsockopt(SO_PEERCRED).
 using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
+using Microsoft.Win32.SafeHandles;
 
 namespace LanteLorLibrary.Utilities
 {
@@ -53,6 +56,40 @@ namespace LanteLorLibrary.Utilities
             var assembly = arguments.Skip(1).FirstOrDefault(a => a.EndsWith(".exe", StringComparison.OrdinalIgnoreCase)
                 && !Path.GetFileName(a).StartsWith("mono-service"));
             return assembly == null ? executable : Path.Combine(ReadLink($"{proc}/cwd") ?? "/", assembly);
+        }
+
+        public bool GetNamedPipeClientProcessId(SafePipeHandle pipe, out uint clientProcessId)
+        {
+            return GetPeerProcessId(pipe, out clientProcessId);
+        }
+
+        public bool GetNamedPipeServerProcessId(SafePipeHandle pipe, out uint serverProcessId)
+        {
+            return GetPeerProcessId(pipe, out serverProcessId);
+        }
+
+        private const int SOL_SOCKET = 1;
+        private const int SO_PEERCRED = 17;
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct UnixCredentials
+        {
+            public int ProcessId;
+            public int UserId;
+            public int GroupId;
+        }
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int getsockopt(IntPtr socket, int level, int optionName, out UnixCredentials optionValue,
+            ref int optionLength);
+
+        private static bool GetPeerProcessId(SafePipeHandle pipe, out uint processId)
+        {
+            UnixCredentials credentials;
+            var length = Marshal.SizeOf(typeof(UnixCredentials));
+            var succeeded = getsockopt(pipe.DangerousGetHandle(), SOL_SOCKET, SO_PEERCRED, out credentials, ref length) == 0;
+            processId = succeeded ? (uint)credentials.ProcessId : 0;
+            return processId != 0;
         }
 
         [DllImport("libc", SetLastError = true)]

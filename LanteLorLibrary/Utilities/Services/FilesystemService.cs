@@ -23,5 +23,25 @@ namespace LanteLorLibrary.Utilities.Services
         {
             new FileStream(path, FileMode.Truncate).Dispose();
         }
+
+        public void CreateDirectory(string path)
+        {
+            Directory.CreateDirectory(path);
+        }
+
+        public byte[] ReadAllBytes(string path)
+        {
+            return File.ReadAllBytes(path);
+        }
+
+        public void WriteAllBytes(string path, byte[] bytes)
+        {
+            File.WriteAllBytes(path, bytes);
+        }
+
+        public void DeleteFile(string path)
+        {
+            File.Delete(path);
+        }
     }
 }

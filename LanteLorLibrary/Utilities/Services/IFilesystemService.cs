@@ -14,5 +14,15 @@ namespace LanteLorLibrary.Utilities.Services
 
         /// <summary>Empties the file.</summary>
         void TruncateFile(string path);
+
+        /// <summary>Creates the folder and its parents unless it exists.</summary>
+        void CreateDirectory(string path);
+
+        byte[] ReadAllBytes(string path);
+
+        /// <summary>Creates or replaces the file.</summary>
+        void WriteAllBytes(string path, byte[] bytes);
+
+        void DeleteFile(string path);
     }
 }
