@@ -1,0 +1,196 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using LanteLorLibrary.Communication.NamedPipes;
+using LanteLorLibrary.Communication.Rpc;
+using LanteLorLibrary.Utilities;
+using LanteLorLibrary.Utilities.Services;
+using LanteLorLibrary.Utilities.Services.Certificates;
+using Xunit;
+
+namespace LanteLor.Tests.Crypto
+{
+    /// <summary>
+    /// The crypto service joined as ServiceMain.OnStart joins it (keys in a temporary folder), called as the app's
+    /// Program.cs builds its RpcClientService. One akey is registered once for all tests of the class.
+    /// </summary>
+    public sealed class CryptoServiceFixture : IDisposable
+    {
+        public const string Akey = "account-1";
+        public const string Ukey = "user-1";
+        public readonly string KeysFolder = Path.Combine(Path.GetTempPath(), "lantelor-keys-" + Guid.NewGuid());
+        private readonly IWin32Wrapper win32Wrapper = new Win32Wrapper();
+        private readonly IAuthenticodeCertificateService authenticodeCertificateService;
+        private CancellationTokenSource cts;
+        private CryptoService.CryptoService cryptoService;
+
+        public CryptoServiceFixture()
+        {
+            authenticodeCertificateService = new AuthenticodeCertificateService(new Win32Wrapper(), new MarshalWrapper(),
+                new SignedCmsService(), new FileSignatureVerifier());
+            Client = new RpcClientService(new RpcConnectionFactory(NewNamedPipeService(), new SerializeService()));
+            Start();
+            (ComputerKey, UserKey) = Client.Register(Akey, Ukey, "", true).Result;
+        }
+
+        public IRpcClientService Client { get; }
+        public string ComputerKey { get; }
+        public string UserKey { get; }
+
+        public NamedPipeService NewNamedPipeService()
+        {
+            return new NamedPipeService(new NamedPipeConnectionFactory(), win32Wrapper, authenticodeCertificateService,
+                new ProcessService(null, null));
+        }
+
+        public void Start()
+        {
+            cts = new CancellationTokenSource();
+            var rpcConnectionFactory = new RpcConnectionFactory(NewNamedPipeService(), new SerializeService());
+            var keystoreService = new KeyStorageService(KeysFolder, new FilesystemService());
+            var registrationService = new RegistrationService(new TpmConnector(), new TpmService(), keystoreService);
+            cryptoService = new CryptoService.CryptoService(rpcConnectionFactory, cts, registrationService);
+            cryptoService.Start();
+        }
+
+        public void Stop()
+        {
+            cryptoService.Stop();
+        }
+
+        public void Dispose()
+        {
+            Stop();
+            Directory.Delete(KeysFolder, true);
+        }
+    }
+
+    public class CryptoServiceTests : IClassFixture<CryptoServiceFixture>
+    {
+        private static readonly byte[] Payload = Encoding.UTF8.GetBytes("{\"device\":\"one\"}");
+        private readonly CryptoServiceFixture service;
+
+        public CryptoServiceTests(CryptoServiceFixture service)
+        {
+            this.service = service;
+        }
+
+        private static bool Verifies(string publicKey, byte[] data, string signature)
+        {
+            using (var rsa = new RSACryptoServiceProvider())
+            {
+                rsa.ImportCspBlob(Convert.FromBase64String(publicKey));
+                return rsa.VerifyData(data, Convert.FromBase64String(signature), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            }
+        }
+
+        private bool PipeAnswers()
+        {
+            using (var client = new NamedPipeConnectionFactory().CreateClientStream(RpcConnectionFactory.PipeName))
+            {
+                try
+                {
+                    client.Connect(300);
+                    return true;
+                }
+                catch (TimeoutException)
+                {
+                    return false;
+                }
+            }
+        }
+
+        [Fact]
+        public async Task StartAndStop_ServePipeOnlyWhileRunning()
+        {
+            Assert.True(PipeAnswers());
+            service.Stop();
+            try
+            {
+                Assert.False(PipeAnswers());
+            }
+            finally
+            {
+                service.Start();
+            }
+            Assert.Equal(service.ComputerKey, await service.Client.GetComputerKey(CryptoServiceFixture.Akey));
+        }
+
+        [Fact]
+        public async Task Register_AnotherUkeyKeepsComputerKeyAndStoresBlobs()
+        {
+            var filesBefore = Directory.GetFiles(service.KeysFolder).Length;
+
+            var (computerKey, userKey) = await service.Client.Register(CryptoServiceFixture.Akey, "user-2", "", false);
+
+            Assert.Equal(service.ComputerKey, computerKey);
+            Assert.NotEqual(service.UserKey, userKey);
+            Assert.Equal(filesBefore + 1, Directory.GetFiles(service.KeysFolder).Length);
+        }
+
+        [Fact]
+        public async Task GetComputerKey_ReturnsRegisteredKeyAndErrorsForUnknownAkey()
+        {
+            Assert.Equal(service.ComputerKey, await service.Client.GetComputerKey(CryptoServiceFixture.Akey));
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => service.Client.GetComputerKey("never-registered"));
+        }
+
+        [Fact]
+        public async Task SignPayload_SignaturesVerifyForThoseBytesOnly()
+        {
+            var signatures = await service.Client.SignPayload(CryptoServiceFixture.Akey, CryptoServiceFixture.Ukey, Payload);
+
+            Assert.True(Verifies(service.ComputerKey, Payload, signatures.ComputerSignature));
+            Assert.True(Verifies(service.UserKey, Payload, signatures.UserSignature));
+            var otherBytes = Encoding.UTF8.GetBytes("{\"device\":\"two\"}");
+            Assert.False(Verifies(service.ComputerKey, otherBytes, signatures.ComputerSignature));
+            Assert.False(Verifies(service.UserKey, otherBytes, signatures.UserSignature));
+        }
+
+        [Fact]
+        public async Task CleanupRegistrationData_RemovesUserKeySoSigningFails()
+        {
+            const string ukey = "user-3";
+            await service.Client.Register(CryptoServiceFixture.Akey, ukey, "", false);
+
+            Assert.True(await service.Client.CleanupRegistrationData(CryptoServiceFixture.Akey, ukey));
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => service.Client.SignPayload(CryptoServiceFixture.Akey, ukey, Payload));
+            Assert.False(await service.Client.CleanupRegistrationData(CryptoServiceFixture.Akey, ukey));
+            Assert.Equal(service.ComputerKey, await service.Client.GetComputerKey(CryptoServiceFixture.Akey));
+        }
+
+        [Theory]
+        [InlineData("this is not json")]
+        [InlineData("{\"method\":\"DeleteEverything\"}")]
+        [InlineData("{\"method\":\"SignPayload\",\"akey\":\"account-1\",\"ukey\":\"user-1\",\"payload\":\"not base64!\"}")]
+        public async Task MalformedRequest_GetsErrorAnswerAndServerGoesOn(string request)
+        {
+            using (var pipe = await service.NewNamedPipeService().ConnectToServer(RpcConnectionFactory.PipeName, 5000))
+            using (var reader = new StreamReader(pipe))
+            {
+                var bytes = Encoding.UTF8.GetBytes(request + "\n");
+                await pipe.WriteAsync(bytes, 0, bytes.Length);
+                Assert.Contains("\"error\":\"", await reader.ReadLineAsync());
+            }
+
+            Assert.Equal(service.ComputerKey, await service.Client.GetComputerKey(CryptoServiceFixture.Akey));
+        }
+
+        [Fact]
+        public async Task Restart_ReadsKeysBackFromFolder()
+        {
+            service.Stop();
+            service.Start();
+
+            Assert.Equal(service.ComputerKey, await service.Client.GetComputerKey(CryptoServiceFixture.Akey));
+            var signatures = await service.Client.SignPayload(CryptoServiceFixture.Akey, CryptoServiceFixture.Ukey, Payload);
+            Assert.True(Verifies(service.UserKey, Payload, signatures.UserSignature));
+        }
+    }
+}
