@@ -23,16 +23,14 @@ namespace LanteLor.Tests.Crypto
         public const string Akey = "account-1";
         public const string Ukey = "user-1";
         public readonly string KeysFolder = Path.Combine(Path.GetTempPath(), "lantelor-keys-" + Guid.NewGuid());
+        public readonly string PipeName = "DuoCryptoServiceTest-" + Guid.NewGuid().ToString("N").Substring(0, 8);
         private readonly IWin32Wrapper win32Wrapper = new Win32Wrapper();
-        private readonly IAuthenticodeCertificateService authenticodeCertificateService;
         private CancellationTokenSource cts;
         private CryptoService.CryptoService cryptoService;
 
         public CryptoServiceFixture()
         {
-            authenticodeCertificateService = new AuthenticodeCertificateService(new Win32Wrapper(), new MarshalWrapper(),
-                new SignedCmsService(), new FileSignatureVerifier());
-            Client = new RpcClientService(new RpcConnectionFactory(NewNamedPipeService(), new SerializeService()));
+            Client = new RpcClientService(new RpcConnectionFactory(NewNamedPipeService(), new SerializeService(), PipeName));
             Start();
             (ComputerKey, UserKey) = Client.Register(Akey, Ukey, "", true).Result;
         }
@@ -41,16 +39,20 @@ namespace LanteLor.Tests.Crypto
         public string ComputerKey { get; }
         public string UserKey { get; }
 
-        public NamedPipeService NewNamedPipeService()
+        public NamedPipeService NewNamedPipeService(IFileSignatureVerifier fileSignatureVerifier = null)
         {
+            var authenticodeCertificateService = new AuthenticodeCertificateService(win32Wrapper, new MarshalWrapper(),
+                new SignedCmsService(), fileSignatureVerifier ?? new FileSignatureVerifier());
             return new NamedPipeService(new NamedPipeConnectionFactory(), win32Wrapper, authenticodeCertificateService,
                 new ProcessService(null, null));
         }
 
-        public void Start()
+        /// <param name="fileSignatureVerifier">optional; how the server sees signatures</param>
+        public void Start(IFileSignatureVerifier fileSignatureVerifier = null)
         {
             cts = new CancellationTokenSource();
-            var rpcConnectionFactory = new RpcConnectionFactory(NewNamedPipeService(), new SerializeService());
+            var rpcConnectionFactory = new RpcConnectionFactory(NewNamedPipeService(fileSignatureVerifier), new SerializeService(),
+                PipeName);
             var keystoreService = new KeyStorageService(KeysFolder, new FilesystemService());
             var registrationService = new RegistrationService(new TpmConnector(), new TpmService(), keystoreService);
             cryptoService = new CryptoService.CryptoService(rpcConnectionFactory, cts, registrationService);
@@ -90,7 +92,7 @@ namespace LanteLor.Tests.Crypto
 
         private bool PipeAnswers()
         {
-            using (var client = new NamedPipeConnectionFactory().CreateClientStream(RpcConnectionFactory.PipeName))
+            using (var client = new NamedPipeConnectionFactory().CreateClientStream(service.PipeName))
             {
                 try
                 {
@@ -165,13 +167,40 @@ namespace LanteLor.Tests.Crypto
             Assert.Equal(service.ComputerKey, await service.Client.GetComputerKey(CryptoServiceFixture.Akey));
         }
 
+        private class FirstCheckFails : IFileSignatureVerifier
+        {
+            private int calls;
+
+            public bool IsSignatureValid(string filePath)
+            {
+                return ++calls > 1;
+            }
+        }
+
+        [Fact]
+        public async Task UntrustedClient_IsRefusedAndServerGoesOn()
+        {
+            service.Stop();
+            service.Start(new FirstCheckFails());
+            try
+            {
+                await Assert.ThrowsAnyAsync<IOException>(() => service.Client.GetComputerKey(CryptoServiceFixture.Akey));
+                Assert.Equal(service.ComputerKey, await service.Client.GetComputerKey(CryptoServiceFixture.Akey));
+            }
+            finally
+            {
+                service.Stop();
+                service.Start();
+            }
+        }
+
         [Theory]
         [InlineData("this is not json")]
         [InlineData("{\"method\":\"DeleteEverything\"}")]
         [InlineData("{\"method\":\"SignPayload\",\"akey\":\"account-1\",\"ukey\":\"user-1\",\"payload\":\"not base64!\"}")]
         public async Task MalformedRequest_GetsErrorAnswerAndServerGoesOn(string request)
         {
-            using (var pipe = await service.NewNamedPipeService().ConnectToServer(RpcConnectionFactory.PipeName, 5000))
+            using (var pipe = await service.NewNamedPipeService().ConnectToServer(service.PipeName, 5000))
             using (var reader = new StreamReader(pipe))
             {
                 var bytes = Encoding.UTF8.GetBytes(request + "\n");
