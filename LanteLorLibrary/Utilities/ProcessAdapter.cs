@@ -16,5 +16,8 @@ namespace LanteLorLibrary.Utilities
 
         /// <summary>The full path of the process's executable.</summary>
         public virtual string FileName => Process.MainModule.FileName;
+
+        /// <summary>The terminal-services session the process runs in.</summary>
+        public virtual int SessionId => Process.SessionId;
     }
 }

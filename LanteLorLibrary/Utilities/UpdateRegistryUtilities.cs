@@ -20,6 +20,14 @@ namespace LanteLorLibrary.Utilities
             return flag is int value && value != 0;
         }
 
+        /// <summary>
+        /// The updater's switch, ShouldAutomaticallyUpdate; on unless it is 0.
+        /// </summary>
+        public static bool ShouldAutomaticallyUpdate(IRegistryService registryService)
+        {
+            return !(registryService.GetValue(RegistryHive.LocalMachine, AutoUpdaterKeyPath, "ShouldAutomaticallyUpdate") is int value && value == 0);
+        }
+
         public static void SetUpdateNotificationFlag(bool shouldNotify, IRegistryService registryService)
         {
             registryService.SetValue(RegistryHive.LocalMachine, AutoUpdaterKeyPath, NotifyOfUpdateValueName,

@@ -3,6 +3,7 @@ using LanteLorLibrary.Utilities.Services.Certificates;
 using System;
 using System.IO;
 using System.Net.Http;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -69,6 +70,15 @@ namespace LanteLorLibrary.Web
                 {
                     return response.IsSuccessStatusCode;
                 }
+            }
+        }
+
+        public async Task<bool> PostJson(Uri uri, string json, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            using (var content = new StringContent(json, Encoding.UTF8, "application/json"))
+            using (var response = await HttpClient.PostAsync(uri, content, cancellationToken))
+            {
+                return response.IsSuccessStatusCode;
             }
         }
     }

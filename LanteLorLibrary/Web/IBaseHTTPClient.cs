@@ -18,5 +18,8 @@ namespace LanteLorLibrary.Web
 
         /// <summary>POSTs an empty request with the Origin header; true when the answer is a success.</summary>
         Task<bool> Post(Uri uri, string origin, CancellationToken cancellationToken);
+
+        /// <summary>POSTs the JSON text as an application/json body; true when the answer is a success.</summary>
+        Task<bool> PostJson(Uri uri, string json, CancellationToken cancellationToken = default(CancellationToken));
     }
 }

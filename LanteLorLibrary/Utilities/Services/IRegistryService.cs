@@ -13,5 +13,11 @@ namespace LanteLorLibrary.Utilities.Services
         /// <summary>Sets the value, creating the key when it is missing.</summary>
         void SetValue(RegistryHive hive, string keyPath, string valueName, object value, RegistryValueKind kind,
             RegistryView view = RegistryView.Default);
+
+        /// <summary>Deletes the value if it is there.</summary>
+        void DeleteValue(RegistryHive hive, string keyPath, string valueName);
+
+        /// <summary>The names of the key's subkeys; none if the key is missing.</summary>
+        string[] GetSubKeyNames(RegistryHive hive, string keyPath);
     }
 }

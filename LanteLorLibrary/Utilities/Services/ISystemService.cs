@@ -7,6 +7,9 @@ namespace LanteLorLibrary.Utilities.Services
     {
         bool Is64BitOperatingSystem();
 
+        /// <summary>Whether the Windows service is installed (it has a key under HKLM\SYSTEM\CurrentControlSet\Services).</summary>
+        bool IsServiceInstalled(string serviceName);
+
         /// <summary>The caption of the operating system, such as "Microsoft Windows 10 Pro", from WMI.</summary>
         string RetrieveOperatingSystemCaption(IWmiService wmiService);
 

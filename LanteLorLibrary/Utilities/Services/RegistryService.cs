@@ -22,5 +22,23 @@ namespace LanteLorLibrary.Utilities.Services
                 key.SetValue(valueName, value, kind);
             }
         }
+
+        public void DeleteValue(RegistryHive hive, string keyPath, string valueName)
+        {
+            using (var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
+            using (var key = baseKey.OpenSubKey(keyPath, true))
+            {
+                key?.DeleteValue(valueName, false);
+            }
+        }
+
+        public string[] GetSubKeyNames(RegistryHive hive, string keyPath)
+        {
+            using (var baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
+            using (var key = baseKey.OpenSubKey(keyPath))
+            {
+                return key?.GetSubKeyNames() ?? new string[0];
+            }
+        }
     }
 }

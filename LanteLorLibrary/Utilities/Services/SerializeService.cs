@@ -10,7 +10,9 @@ namespace LanteLorLibrary.Utilities.Services
         {
             using (var stream = new MemoryStream(json))
             {
-                return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(stream);
+                // JSON objects read into dictionaries too (the vendor's status answer keys its messages by entity)
+                var settings = new DataContractJsonSerializerSettings { UseSimpleDictionaryFormat = true };
+                return (T)new DataContractJsonSerializer(typeof(T), settings).ReadObject(stream);
             }
         }
 

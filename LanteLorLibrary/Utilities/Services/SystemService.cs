@@ -1,3 +1,4 @@
+using Microsoft.Win32;
 using System;
 using System.Linq;
 
@@ -8,6 +9,14 @@ namespace LanteLorLibrary.Utilities.Services
         public bool Is64BitOperatingSystem()
         {
             return Environment.Is64BitOperatingSystem;
+        }
+
+        public bool IsServiceInstalled(string serviceName)
+        {
+            using (var service = Registry.LocalMachine.OpenSubKey($@"SYSTEM\CurrentControlSet\Services\{serviceName}"))
+            {
+                return service != null;
+            }
         }
 
         public string RetrieveOperatingSystemCaption(IWmiService wmiService)

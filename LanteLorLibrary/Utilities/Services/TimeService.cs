@@ -1,0 +1,17 @@
+using System;
+
+namespace LanteLorLibrary.Utilities.Services
+{
+    /// <summary>
+    /// The clock.
+    /// </summary>
+    public interface ITimeService
+    {
+        DateTime UtcNow { get; }
+    }
+
+    public class TimeService : ITimeService
+    {
+        public DateTime UtcNow => DateTime.UtcNow;
+    }
+}

@@ -1,0 +1,99 @@
+using LanteLorLibrary.Remediation;
+using LanteLorLibrary.Remediation.RemediationEntities;
+using LanteLorLibrary.Utilities;
+using LanteLorLibrary.Utilities.Services;
+using Microsoft.Win32;
+using System;
+using System.Collections.Generic;
+using Xunit;
+
+namespace LanteLor.Tests.Health
+{
+    [Collection(MachineState.Collection)]
+    public class SettingsTests
+    {
+        private const string Settings = @"SOFTWARE\Valnovan\LanteLor";
+        private const string Policies = @"SOFTWARE\Policies\Valnovan\LanteLor";
+        private readonly RegistryService registry = new RegistryService();
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void EachSetterIsReadBackByItsGetter(bool value)
+        {
+            using (new MachineState()
+                .Set(Registry.CurrentUser, Settings, "VerboseLogging", null)
+                .Set(Registry.CurrentUser, Settings, "DesktopSessionsDisabled", null)
+                .Set(Registry.CurrentUser, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", "LanteLor", null))
+            {
+                RegistryUtilities.SetVerboseLoggingEnabled(value, registry);
+                RegistryUtilities.SetDesktopSessionsDisabled(value, registry);
+                ProcessUtilities.SetLaunchAtLogin(value, registry, new ProcessService(null, null));
+
+                Assert.Equal(value, RegistryUtilities.GetVerboseLoggingEnabled(registry));
+                Assert.Equal(value, RegistryUtilities.GetDesktopSessionsDisabled(registry));
+                Assert.Equal(value, ProcessUtilities.GetLaunchAtLogin(registry, new ProcessService(null, null)));
+                Assert.False(RegistryUtilities.IsVerboseLoggingSetByAdmin(registry));
+                Assert.True(RegistryUtilities.GetDesktopSessionsPreferenceVisible(registry));
+            }
+        }
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        public void AnAdminPolicyWinsOverTheUsersSetting(int policy)
+        {
+            using (new MachineState()
+                .Set(Registry.LocalMachine, Policies, "VerboseLogging", policy)
+                .Set(Registry.LocalMachine, Policies, "DesktopSessionsDisabled", policy)
+                .Set(Registry.LocalMachine, Policies, "ShowFirewall", policy)
+                .Set(Registry.CurrentUser, Settings, "VerboseLogging", null)
+                .Set(Registry.CurrentUser, Settings, "DesktopSessionsDisabled", null))
+            {
+                RegistryUtilities.SetVerboseLoggingEnabled(policy == 0, registry);
+                RegistryUtilities.SetDesktopSessionsDisabled(policy == 0, registry);
+
+                Assert.Equal(policy == 1, RegistryUtilities.GetVerboseLoggingEnabled(registry));
+                Assert.True(RegistryUtilities.IsVerboseLoggingSetByAdmin(registry));
+                Assert.Equal(policy == 1, RegistryUtilities.GetDesktopSessionsDisabled(registry));
+                Assert.False(RegistryUtilities.GetDesktopSessionsPreferenceVisible(registry));
+                Assert.Equal(policy == 1, RegistryUtilities.IsHealthEntityVisible(RemediationEntity.Firewall, registry));
+                Assert.True(RegistryUtilities.IsHealthEntityVisible(RemediationEntity.Updates, registry));
+            }
+        }
+
+        [Theory]
+        [InlineData(RemediationEntity.Updates, "ms-settings:windowsupdate")]
+        [InlineData(RemediationEntity.WindowsVersion, "ms-settings:windowsupdate")]
+        [InlineData(RemediationEntity.Password, "ms-settings:signinoptions")]
+        [InlineData(RemediationEntity.Encryption, "ms-settings:deviceencryption")]
+        [InlineData(RemediationEntity.Firewall, "windowsdefender://network/")]
+        [InlineData(RemediationEntity.SecurityAgents, "windowsdefender://threat/")]
+        [InlineData(RemediationEntity.EncryptionUnsupported, null)]
+        [InlineData(RemediationEntity.Unknown, null)]
+        public void RemediatorOpensTheEntitysSettingsPage(RemediationEntity entity, string page)
+        {
+            var processService = new PageRecorder();
+
+            Assert.Equal(page != null, new Remediator(processService).RemediateEntity(entity));
+            Assert.Equal(page == null ? new string[0] : new[] { page }, processService.Opened);
+        }
+
+        private class PageRecorder : IProcessService
+        {
+            public List<string> Opened { get; } = new List<string>();
+
+            public void OpenWebpageUsingUrl(string url) => Opened.Add(url);
+
+            public bool IsRunning(string processName) => throw new NotSupportedException();
+
+            public string RunCommandGetOutput(string fileName, string arguments, bool includeErrorOutput) => throw new NotSupportedException();
+
+            public bool IsAdministrator() => throw new NotSupportedException();
+
+            public void RunCommandWithAdminElevation(string fileName, string arguments) => throw new NotSupportedException();
+
+            public string GetProcessExecutablePath(int processId) => throw new NotSupportedException();
+        }
+    }
+}
