@@ -61,6 +61,9 @@ namespace LanteLorLibrary.Health
         [DataMember(Name = "device_name")]
         public string DeviceName { get; set; }
 
+        [DataMember(Name = "user_name")]
+        public string UserName { get; set; }
+
         [DataMember(Name = "app_name")]
         public string ApplicationName { get; set; }
 
@@ -145,6 +148,7 @@ namespace LanteLorLibrary.Health
             if (oldData is HealthCheckData old)
             {
                 DeviceName = DeviceName ?? old.DeviceName;
+                UserName = UserName ?? old.UserName;
                 OperatingSystemName = OperatingSystemName ?? old.OperatingSystemName;
                 OperatingSystemVersion = OperatingSystemVersion ?? old.OperatingSystemVersion;
                 IsOperatingSystemUpToDate = IsOperatingSystemUpToDate ?? old.IsOperatingSystemUpToDate;
@@ -161,13 +165,14 @@ namespace LanteLorLibrary.Health
         }
 
         /// <summary>
-        /// This check as JSON without what identifies the user or the device: its name, keys, networks and session.
+        /// This check as JSON without what identifies the user or the device: their names, keys, networks and session.
         /// </summary>
         public string GetNonIdentifyingHealthCheckData()
         {
             var copy = new HealthCheckData(null, BrowserLabel, BrowserVersion, BrowserProcessName, this)
             {
                 DeviceName = null,
+                UserName = null,
                 ComputerKey = null,
                 WiFiNetworks = null,
                 DesktopSessionKey = null,

@@ -24,17 +24,16 @@ namespace LanteLorLibrary.Utilities.Services
     {
         private const int SaltLength = 32;
         private static readonly ILog logger = LogManager.GetLogger<UserService>();
-        private readonly IProcessService processService;
         private readonly IRegistryService registryService;
         private readonly IWmiService wmiService;
         private readonly RandomNumberGenerator randomNumberGenerator;
 
+        /// <param name="processService">Not needed: the account facts come through WMI.</param>
         /// <param name="wmiService">Answers the account queries; null for <see cref="WmiService"/>.</param>
         /// <param name="randomNumberGenerator">Makes new salts; null for the system's cryptographic generator.</param>
         public UserService(IProcessService processService, IRegistryService registryService,
             IWmiService wmiService = null, RandomNumberGenerator randomNumberGenerator = null)
         {
-            this.processService = processService;
             this.registryService = registryService;
             this.wmiService = wmiService ?? new WmiService();
             this.randomNumberGenerator = randomNumberGenerator ?? RandomNumberGenerator.Create();

@@ -33,6 +33,7 @@ namespace LanteLor.Tests.Health
                 new HealthCheckData
                 {
                     DeviceName = "SECRET-PC",
+                    UserName = "jdoe",
                     FirewallEnabled = true,
                     DesktopSessionKey = "session-key-9",
                     WiFiNetworks = new List<WiFiNetwork> { new WiFiNetwork { SsidHash = "ssidhash-7" } }
@@ -41,7 +42,7 @@ namespace LanteLor.Tests.Health
 
             var json = data.GetNonIdentifyingHealthCheckData();
 
-            foreach (var identifying in new[] { "SECRET-PC", "compkey-3", "session-key-9", "ssidhash-7", "txid-1" })
+            foreach (var identifying in new[] { "SECRET-PC", "jdoe", "compkey-3", "session-key-9", "ssidhash-7", "txid-1" })
             {
                 Assert.DoesNotContain(identifying, json);
             }
@@ -73,6 +74,7 @@ namespace LanteLor.Tests.Health
         [InlineData("")]
         [InlineData(null)]
         [InlineData("Disk Encryption")]
+        [InlineData("3")]
         public void UnknownRemediationStringsAreUnknown(string entityString)
         {
             Assert.Equal(RemediationEntity.Unknown, RemediationEntities.EntityFromString(entityString));
