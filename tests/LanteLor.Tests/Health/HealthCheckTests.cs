@@ -1,12 +1,20 @@
+using LanteLorLibrary.Communication;
+using LanteLorLibrary.Configuration;
+using LanteLorLibrary.DesktopSessions.Utilities.Services;
 using LanteLorLibrary.Health;
+using LanteLorLibrary.Update;
 using LanteLorLibrary.Utilities;
 using LanteLorLibrary.Utilities.Services;
 using LanteLorLibrary.WiFi;
+using Microsoft.Win32;
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace LanteLor.Tests.Health
@@ -14,6 +22,113 @@ namespace LanteLor.Tests.Health
     [Collection(MachineState.Collection)]
     public class HealthCheckTests
     {
+        private static readonly Dictionary<string, SecurityAgentLabelMapping> SecurityAgents = new Dictionary<string, SecurityAgentLabelMapping>
+        {
+            { "Windows Defender", new SecurityAgentLabelMapping("windows_defender", "Windows Defender", "Windows Defender", true) }
+        };
+
+        [Theory]
+        [InlineData("healthy")]
+        [InlineData("firewall off")]
+        [InlineData("pending update")]
+        [InlineData("no antivirus")]
+        [InlineData("volume not encrypted")]
+        [InlineData("no password")]
+        [InlineData("no TPM")]
+        public async Task FullHealthCheckAnswersFromTheRegistryAndTheHostFile(string change)
+        {
+            var hostChanges = new Dictionary<string, string[]>
+            {
+                { "pending update", new[] { "\"pendingUpdates\": []", "\"pendingUpdates\": [ { \"title\": \"2026-12 Cumulative Update\" } ]" } },
+                { "no antivirus", new[] { "{ \"displayName\": \"Windows Defender\"", "{ \"displayName\": \"Other Antivirus\"" } },
+                { "volume not encrypted", new[] { "\"ProtectionStatus\": 1", "\"ProtectionStatus\": 0" } },
+                { "no password", new[] { "\"PasswordRequired\": true", "\"PasswordRequired\": false" } },
+                { "no TPM", new[] { "\"present\": true", "\"present\": false" } }
+            };
+            using (var machine = new MachineState(hostChanges.TryGetValue(change, out var replacements) ? replacements : new string[0]).Healthy())
+            {
+                if (change == "firewall off")
+                {
+                    machine.Set(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\SharedAccess\Parameters\FirewallPolicy\PublicProfile", "EnableFirewall", 0);
+                }
+
+                var data = (HealthCheckData)await Reporter().PerformHealthCheck("", false, CommunicationScheme.Http, "https://example.test", "firefox.exe", desktopSessionKey: "dsk-1");
+
+                Assert.Equal(Environment.MachineName, data.DeviceName);
+                Assert.Equal("user", data.UserName);
+                Assert.Equal("Microsoft Windows 10 Pro", data.OperatingSystemName);
+                Assert.Equal("10.0.19045.0", data.OperatingSystemVersion);
+                Assert.Equal(change != "pending update", data.IsOperatingSystemUpToDate);
+                Assert.Equal(change != "firewall off", data.IsFirewallEnabled);
+                Assert.Equal(change != "volume not encrypted", data.IsEncryptionEnabled);
+                Assert.Equal(change != "no password", data.IsPasswordSet);
+                Assert.Equal(change != "no TPM", data.IsTpmPresent);
+                Assert.Equal(change == "no antivirus" ? new string[0] : new[] { "windows_defender" }, data.SecurityAgents.Select(agent => agent.Label));
+                Assert.Equal("dsk-1", data.DesktopSessionKey);
+                Assert.Equal("http", data.CommunicationScheme);
+                Assert.Equal("https://example.test", data.HttpOrigin);
+                Assert.Equal("DISABLED", data.AutoUpdaterState);
+            }
+        }
+
+        [Fact]
+        public async Task ACheckThatDoesNotRefreshKeepsTheLastSearchForUpdates()
+        {
+            var reporter = Reporter();
+            using (new MachineState().Healthy())
+            {
+                Assert.True((await reporter.PerformHealthCheck("", false)).IsOperatingSystemUpToDate);
+                using (new MachineState("\"pendingUpdates\": []", "\"pendingUpdates\": [ { \"title\": \"KB1\" } ]"))
+                {
+                    Assert.True((await reporter.PerformHealthCheck("", false)).IsOperatingSystemUpToDate);
+                    Assert.False((await reporter.PerformHealthCheck("", true)).IsOperatingSystemUpToDate);
+                }
+            }
+        }
+
+        [Fact]
+        public void AbbreviatedHealthCheckWritesTheNonIdentifyingDataToItsFile()
+        {
+            var logFile = Path.Combine(Path.GetTempPath(), $"lantelor-health-{Guid.NewGuid():N}.log");
+            using (new MachineState("\"ProtectionStatus\": 1", "\"ProtectionStatus\": 0").Healthy())
+            {
+                try
+                {
+                    // as App.PerformAbbreviatedHealthCheck joins it
+                    IFileService fileService = new FileService();
+                    IProcessService processService = new ProcessService(null, null);
+                    IRegistryService registryService = new RegistryService();
+                    IWmiService wmiService = new WmiService();
+                    IUserService userService = new UserService(processService, registryService, null, null);
+                    var deviceHealthReporter = new DeviceHealthReporter(new HealthInformationService(typeof(HealthCheckTests).Assembly,
+                            null,
+                            new SecurityAgentScanner(wmiService, registryService, SecurityAgents),
+                            registryService,
+                            wmiService,
+                            new EncryptionStateService(),
+                            fileService,
+                            new SystemService(),
+                            null,
+                            new PasswordService(userService, new PasswordPresenceCache(userService, null)),
+                            null, null, null, null, null, null),
+                        null, null, null);
+                    fileService.WriteToLogFile(deviceHealthReporter.PerformAbbreviatedHealthCheck().GetNonIdentifyingHealthCheckData(), logFile);
+
+                    var written = File.ReadAllText(logFile);
+                    Assert.Contains("\"encryption_enabled\":false", written);
+                    Assert.Contains("\"firewall_enabled\":true", written);
+                    Assert.Contains("\"password_set\":true", written);
+                    Assert.Contains("\"label\":\"windows_defender\"", written);
+                    Assert.Contains("\"os_up_to_date\":null", written);
+                    Assert.DoesNotContain(Environment.MachineName, written);
+                }
+                finally
+                {
+                    File.Delete(logFile);
+                }
+            }
+        }
+
         [Fact]
         public void WiFiScannerKeepsTheNetworkIdsHashedWithTheSalt()
         {
@@ -33,7 +148,6 @@ namespace LanteLor.Tests.Health
                 Assert.Equal(Sha256Hex("salt-1Cafe"), network.SsidHash);
                 Assert.Equal(Sha256Hex("salt-102:00:00:00:00:01"), network.BssidHash);
                 Assert.True(network.IsConnected);
-                Assert.NotEqual(Sha256Hex("salt-2Cafe"), network.SsidHash);
             }
         }
 
@@ -43,6 +157,35 @@ namespace LanteLor.Tests.Health
             {
                 return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
             }
+        }
+    
+
+        private static DeviceHealthReporter Reporter()
+        {
+            // as App's constructor joins it (without Valnovan Connect, which has its own tests)
+            var registryService = new RegistryService();
+            var processService = new ProcessService(null, null);
+            var wmiService = new WmiService();
+            var systemService = new SystemService();
+            var userService = new UserService(processService, registryService, null, null);
+            var healthInformationService = new HealthInformationService(typeof(HealthCheckTests).Assembly,
+                new UpdateService(new UpdateApi()),
+                new SecurityAgentScanner(wmiService, registryService, SecurityAgents),
+                registryService,
+                wmiService,
+                new EncryptionStateService(),
+                new FileService(),
+                systemService,
+                new PackageService(),
+                new PasswordService(userService, new PasswordPresenceCache(userService, null)),
+                userService,
+                new HealthDataCache(),
+                null,
+                new DesktopSessionService(null),
+                new TpmConnector(),
+                null);
+            return new DeviceHealthReporter(healthInformationService, null, new SerializeService(),
+                new ConfigurationService(processService, registryService, new AutoUpdaterStateService(systemService)));
         }
     }
 }

@@ -8,11 +8,12 @@ namespace LanteLor.Tests.Health
 {
     /// <summary>
     /// The inputs of a health check as a test sets them: registry values (Mono's registry) and a host file named by
-    /// LANTELOR_WINDOWS_HOST, made from the shipped one. Dispose puts both back. Tests using it share the "WindowsHost" collection.
+    /// LANTELOR_WINDOWS_HOST, made from the shipped one. Dispose puts both back. Tests using it share one collection.
     /// </summary>
     public sealed class MachineState : IDisposable
     {
-        public const string Collection = "WindowsHost";
+        // the one collection of every test that touches the Mono registry or the host file (the updater tests began it)
+        public const string Collection = "Updater";
         private readonly List<Tuple<RegistryKey, string, string>> values = new List<Tuple<RegistryKey, string, string>>();
         private readonly string hostFile = Path.Combine(Path.GetTempPath(), $"lantelor-host-{Guid.NewGuid():N}.json");
         private readonly string previousHostFile = Environment.GetEnvironmentVariable("LANTELOR_WINDOWS_HOST");

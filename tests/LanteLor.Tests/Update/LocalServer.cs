@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -9,7 +10,8 @@ using System.Threading.Tasks;
 namespace LanteLor.Tests.Update
 {
     /// <summary>
-    /// An HTTP server on 127.0.0.1 that answers GETs from a table of bodies and POSTs with 200, and records every request.
+    /// An HTTP server on 127.0.0.1 that answers GETs from a table of bodies and POSTs with PostStatusCode (200), and records
+    /// every request, and the content type and body of every POST.
     /// </summary>
     public sealed class LocalServer : IDisposable
     {
@@ -17,6 +19,8 @@ namespace LanteLor.Tests.Update
 
         public readonly Dictionary<string, byte[]> Bodies = new Dictionary<string, byte[]>();
         public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
+        public readonly BlockingCollection<string> PostBodies = new BlockingCollection<string>();
+        public int PostStatusCode = 200;
         public int Port { get; }
 
         /// <summary>Listens on the first free port among the candidates (any free port when none are given).</summary>
@@ -66,8 +70,17 @@ namespace LanteLor.Tests.Update
 
                 var request = context.Request;
                 Requests.Enqueue($"{request.HttpMethod} {request.Url.AbsolutePath} {request.Headers["Origin"]}".TrimEnd());
-                var found = Bodies.TryGetValue(request.Url.AbsolutePath, out var body) || request.HttpMethod == "POST";
-                context.Response.StatusCode = found ? 200 : 404;
+                var post = request.HttpMethod == "POST";
+                if (post)
+                {
+                    using (var reader = new StreamReader(request.InputStream))
+                    {
+                        PostBodies.Add($"{request.ContentType} {reader.ReadToEnd()}");
+                    }
+                }
+
+                var found = Bodies.TryGetValue(request.Url.AbsolutePath, out var body) || post;
+                context.Response.StatusCode = !found ? 404 : post ? PostStatusCode : 200;
                 context.Response.OutputStream.Write(body ?? new byte[0], 0, body?.Length ?? 0);
                 context.Response.Close();
             }

@@ -1,0 +1,109 @@
+using Common.Logging;
+using LanteLorLibrary.Communication;
+using LanteLorLibrary.Utilities.Services;
+using LanteLorLibrary.Web;
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace LanteLorLibrary.Health
+{
+    /// <summary>
+    /// Runs device health checks and reports them to the vendor's service.
+    /// </summary>
+    public interface IDeviceHealthReporter
+    {
+        /// <summary>
+        /// Runs a health check for a request that came through <paramref name="communicationScheme"/> from
+        /// <paramref name="httpOrigin"/> (a browser, <paramref name="browserFilename"/>).
+        /// </summary>
+        Task<IHealthCheckData> PerformHealthCheck(string transactionId, bool checkForOsUpdates, CommunicationScheme communicationScheme = null,
+            string httpOrigin = null, string browserFilename = null, string desktopSessionKey = null);
+
+        /// <summary>POSTs the health data as JSON to the service; a failure is logged.</summary>
+        Task ReportHealthData(Uri serviceUri, HealthCheckData healthCheckData);
+
+        /// <summary>POSTs the signed payload as JSON to the service; throws when the service does not take it.</summary>
+        Task ReportSecureHealthPayload(Uri serviceUri, SecureHealthPayload payload);
+
+        /// <summary>Tells the service that the health check of transaction <paramref name="txid"/> is still running.</summary>
+        Task ReportHealthCheckRunning(Uri serviceUri, string txid, CommunicationScheme communicationScheme);
+    }
+
+    public class DeviceHealthReporter : IDeviceHealthReporter
+    {
+        private static readonly ILog logger = LogManager.GetLogger<DeviceHealthReporter>();
+        private readonly IHealthInformationService healthInformationService;
+        private readonly IBaseHTTPClient httpClient;
+        private readonly ISerializeService serializeService;
+        private readonly IConfigurationService configurationService;
+
+        /// <param name="httpClient">Posts the reports; null when the reporter only runs checks.</param>
+        /// <param name="serializeService">Writes the reports' JSON; null for <see cref="SerializeService"/>.</param>
+        /// <param name="configurationService">The app settings a check carries; null leaves them out.</param>
+        public DeviceHealthReporter(IHealthInformationService healthInformationService, IBaseHTTPClient httpClient,
+            ISerializeService serializeService, IConfigurationService configurationService)
+        {
+            this.healthInformationService = healthInformationService;
+            this.httpClient = httpClient;
+            this.serializeService = serializeService ?? new SerializeService();
+            this.configurationService = configurationService;
+        }
+
+        public async Task<IHealthCheckData> PerformHealthCheck(string transactionId, bool checkForOsUpdates, CommunicationScheme communicationScheme = null,
+            string httpOrigin = null, string browserFilename = null, string desktopSessionKey = null)
+        {
+            var data = await healthInformationService.GetHealthCheckData(checkForOsUpdates, desktopSessionKey);
+            data.TransactionId = string.IsNullOrEmpty(transactionId) ? null : transactionId;
+            data.CommunicationScheme = communicationScheme?.ToString();
+            data.HttpOrigin = httpOrigin;
+            data.BrowserFilename = browserFilename;
+            if (configurationService != null)
+            {
+                data.LaunchAtLogin = configurationService.GetLaunchAtLogin();
+                data.AutoUpdaterState = configurationService.GetAutoUpdaterState().ToString();
+            }
+
+            return data;
+        }
+
+        /// <summary>
+        /// A health check with the services at hand and without searching for updates, for <c>LanteLor.exe --health-check</c>.
+        /// </summary>
+        public HealthCheckData PerformAbbreviatedHealthCheck()
+        {
+            return healthInformationService.GetHealthCheckData(false, null).GetAwaiter().GetResult();
+        }
+
+        public async Task ReportHealthData(Uri serviceUri, HealthCheckData healthCheckData)
+        {
+            try
+            {
+                await Post(serviceUri, healthCheckData);
+            }
+            catch (Exception e)
+            {
+                logger.Error($"Reporting the health data to {serviceUri} failed", e);
+            }
+        }
+
+        public Task ReportSecureHealthPayload(Uri serviceUri, SecureHealthPayload payload)
+        {
+            return Post(serviceUri, payload);
+        }
+
+        public Task ReportHealthCheckRunning(Uri serviceUri, string txid, CommunicationScheme communicationScheme)
+        {
+            return Post(serviceUri, new HealthCheckRunning(txid, communicationScheme?.ToString()));
+        }
+
+        private async Task Post(Uri serviceUri, object body)
+        {
+            logger.Debug($"Posting {body.GetType().Name} to {serviceUri}");
+            if (!await httpClient.PostJson(serviceUri, serializeService.WriteObjectToString(body)))
+            {
+                throw new HttpRequestException($"The service at {serviceUri} did not take the {body.GetType().Name}");
+            }
+        }
+    }
+}
