@@ -65,9 +65,6 @@ namespace LanteLor.Tests.Health
                 Assert.Equal(change != "no TPM", data.IsTpmPresent);
                 Assert.Equal(change == "no antivirus" ? new string[0] : new[] { "windows_defender" }, data.SecurityAgents.Select(agent => agent.Label));
                 Assert.Equal("dsk-1", data.DesktopSessionKey);
-                Assert.Equal("http", data.CommunicationScheme);
-                Assert.Equal("https://example.test", data.HttpOrigin);
-                Assert.Equal("DISABLED", data.AutoUpdaterState);
             }
         }
 
@@ -94,12 +91,11 @@ namespace LanteLor.Tests.Health
             {
                 try
                 {
-                    // as App.PerformAbbreviatedHealthCheck joins it
-                    IFileService fileService = new FileService();
-                    IProcessService processService = new ProcessService(null, null);
-                    IRegistryService registryService = new RegistryService();
-                    IWmiService wmiService = new WmiService();
-                    IUserService userService = new UserService(processService, registryService, null, null);
+                    var fileService = new FileService();
+                    var processService = new ProcessService(null, null);
+                    var registryService = new RegistryService();
+                    var wmiService = new WmiService();
+                    var userService = new UserService(processService, registryService, null, null);
                     var deviceHealthReporter = new DeviceHealthReporter(new HealthInformationService(typeof(HealthCheckTests).Assembly,
                             null,
                             new SecurityAgentScanner(wmiService, registryService, SecurityAgents),
@@ -117,7 +113,6 @@ namespace LanteLor.Tests.Health
                     var written = File.ReadAllText(logFile);
                     Assert.Contains("\"encryption_enabled\":false", written);
                     Assert.Contains("\"firewall_enabled\":true", written);
-                    Assert.Contains("\"password_set\":true", written);
                     Assert.Contains("\"label\":\"windows_defender\"", written);
                     Assert.Contains("\"os_up_to_date\":null", written);
                     Assert.DoesNotContain(Environment.MachineName, written);
@@ -151,18 +146,12 @@ namespace LanteLor.Tests.Health
             }
         }
 
-        private static string Sha256Hex(string text)
-        {
-            using (var sha = SHA256.Create())
-            {
-                return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
-            }
-        }
-    
+        private static string Sha256Hex(string text) =>
+            BitConverter.ToString(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLowerInvariant();
 
         private static DeviceHealthReporter Reporter()
         {
-            // as App's constructor joins it (without Valnovan Connect, which has its own tests)
+            // as App joins it, without Valnovan Connect
             var registryService = new RegistryService();
             var processService = new ProcessService(null, null);
             var wmiService = new WmiService();

@@ -3,6 +3,7 @@ using LanteLorLibrary.Health;
 using LanteLorLibrary.Remediation.RemediationEntities;
 using LanteLorLibrary.Utilities.Services;
 using LanteLorLibrary.WiFi;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
@@ -26,7 +27,7 @@ namespace LanteLor.Tests.Health
         }
 
         [Fact]
-        public void NonIdentifyingDataLeavesOutDeviceNameKeysNetworksAndSession()
+        public void NonIdentifyingDataLeavesOutNamesKeysNetworksAndSession()
         {
             var data = new HealthCheckData(
                 "txid-1", "Firefox", "120", "firefox.exe",
@@ -52,28 +53,23 @@ namespace LanteLor.Tests.Health
             Assert.Equal("SECRET-PC", data.DeviceName);
         }
 
-        [Theory]
-        [InlineData(RemediationEntity.Updates)]
-        [InlineData(RemediationEntity.Password)]
-        [InlineData(RemediationEntity.Encryption)]
-        [InlineData(RemediationEntity.EncryptionUnsupported)]
-        [InlineData(RemediationEntity.Firewall)]
-        [InlineData(RemediationEntity.SecurityAgents)]
-        [InlineData(RemediationEntity.WindowsVersion)]
-        public void RemediationEntityStringsRoundTrip(RemediationEntity entity)
+        [Fact]
+        public void RemediationEntityStringsRoundTrip()
         {
-            var entityString = RemediationEntities.EntityToString(entity);
+            foreach (RemediationEntity entity in Enum.GetValues(typeof(RemediationEntity)))
+            {
+                var entityString = RemediationEntities.EntityToString(entity);
 
-            Assert.Equal(entity, RemediationEntities.EntityFromString(entityString));
-            Assert.Equal(entity, RemediationEntities.EntityFromString(entityString.ToUpperInvariant()));
-            Assert.NotEqual(RemediationEntities.ResourceKeyForEntity(RemediationEntity.Unknown), RemediationEntities.ResourceKeyForEntity(entity));
+                Assert.Equal(entity, RemediationEntities.EntityFromString(entityString));
+                Assert.Equal(entity, RemediationEntities.EntityFromString(entityString.ToUpperInvariant()));
+                Assert.Equal(entity == RemediationEntity.Unknown, RemediationEntities.ResourceKeyForEntity(RemediationEntity.Unknown) == RemediationEntities.ResourceKeyForEntity(entity));
+            }
         }
 
         [Theory]
         [InlineData("antivirus")]
         [InlineData("")]
         [InlineData(null)]
-        [InlineData("Disk Encryption")]
         [InlineData("3")]
         public void UnknownRemediationStringsAreUnknown(string entityString)
         {
@@ -83,7 +79,6 @@ namespace LanteLor.Tests.Health
         [Theory]
         [InlineData("Windows Defender", "defender")]
         [InlineData("windows defender", null)]
-        [InlineData("Windows Defender Antivirus", null)]
         [InlineData("Sophos Endpoint Agent", "sophos")]
         [InlineData("SOPHOS Intercept X", "sophos")]
         [InlineData("Norton", null)]

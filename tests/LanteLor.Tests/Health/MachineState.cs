@@ -7,12 +7,11 @@ using Xunit;
 namespace LanteLor.Tests.Health
 {
     /// <summary>
-    /// The inputs of a health check as a test sets them: registry values (Mono's registry) and a host file named by
-    /// LANTELOR_WINDOWS_HOST, made from the shipped one. Dispose puts both back. Tests using it share one collection.
+    /// A test's registry values and host file (the shipped one with replacements); Dispose puts both back.
     /// </summary>
     public sealed class MachineState : IDisposable
     {
-        // the one collection of every test that touches the Mono registry or the host file (the updater tests began it)
+        // shared by every test that touches the Mono registry or the host file
         public const string Collection = "Updater";
         private readonly List<Tuple<RegistryKey, string, string>> values = new List<Tuple<RegistryKey, string, string>>();
         private readonly string hostFile = Path.Combine(Path.GetTempPath(), $"lantelor-host-{Guid.NewGuid():N}.json");
@@ -31,7 +30,6 @@ namespace LanteLor.Tests.Health
             Environment.SetEnvironmentVariable("LANTELOR_WINDOWS_HOST", hostFile);
         }
 
-        /// <summary>A healthy Windows 10 registry: version and firewall on for every profile.</summary>
         public MachineState Healthy()
         {
             Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMajorVersionNumber", 10);
@@ -45,7 +43,6 @@ namespace LanteLor.Tests.Health
             return this;
         }
 
-        /// <summary>Sets the value now (unless null) and deletes it on Dispose.</summary>
         public MachineState Set(RegistryKey root, string key, string name, object value)
         {
             if (value != null)

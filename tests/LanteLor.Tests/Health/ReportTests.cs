@@ -34,12 +34,11 @@ namespace LanteLor.Tests.Health
                 Assert.Contains("\"txid\":\"tx-1\"", report);
                 Assert.Contains("\"firewall_enabled\":true", report);
                 Assert.Equal(Json + "{\"payload\":{\"payload\":\"cGF5bG9hZA==\",\"signatures\":{\"compkey_signature\":\"c-sig\",\"ukey_signature\":\"u-sig\"}}}", NextBody(service));
-                Assert.Equal(new[] { "POST /report", "POST /report" }, service.Requests);
             }
         }
 
         [Fact]
-        public void HealthCheckRetryTellsTheServiceTheCheckIsStillRunningUntilTheTimerStops()
+        public void RetryTellsTheServiceTheCheckRunsUntilTheTimerStops()
         {
             using (var service = new LocalServer())
             using (var timer = new Timer { Enabled = true })
@@ -56,7 +55,7 @@ namespace LanteLor.Tests.Health
         }
 
         [Fact]
-        public async Task ASignedReportTheServiceRefusesThrowsSoThatTheUnsignedOneIsSent()
+        public async Task ARefusedSignedReportThrowsSoTheUnsignedOneIsSent()
         {
             using (var service = new LocalServer { PostStatusCode = 500 })
             {

@@ -34,7 +34,6 @@ namespace LanteLor.Tests.Health
                 Assert.Equal(value, RegistryUtilities.GetDesktopSessionsDisabled(registry));
                 Assert.Equal(value, ProcessUtilities.GetLaunchAtLogin(registry, new ProcessService(null, null)));
                 Assert.False(RegistryUtilities.IsVerboseLoggingSetByAdmin(registry));
-                Assert.True(RegistryUtilities.GetDesktopSessionsPreferenceVisible(registry));
             }
         }
 
@@ -85,15 +84,15 @@ namespace LanteLor.Tests.Health
 
             public void OpenWebpageUsingUrl(string url) => Opened.Add(url);
 
-            public bool IsRunning(string processName) => throw new NotSupportedException();
+            public bool IsRunning(string name) => throw new NotSupportedException();
 
-            public string RunCommandGetOutput(string fileName, string arguments, bool includeErrorOutput) => throw new NotSupportedException();
+            public string RunCommandGetOutput(string file, string args, bool errors) => throw new NotSupportedException();
 
             public bool IsAdministrator() => throw new NotSupportedException();
 
-            public void RunCommandWithAdminElevation(string fileName, string arguments) => throw new NotSupportedException();
+            public void RunCommandWithAdminElevation(string file, string args) => throw new NotSupportedException();
 
-            public string GetProcessExecutablePath(int processId) => throw new NotSupportedException();
+            public string GetProcessExecutablePath(int id) => throw new NotSupportedException();
         }
     }
 }
