@@ -69,7 +69,7 @@ namespace LanteLor.Tests.Update
                 }
 
                 var request = context.Request;
-                Requests.Enqueue($"{request.HttpMethod} {request.Url.AbsolutePath} {request.Headers["Origin"]}".TrimEnd());
+                Requests.Enqueue($"{request.HttpMethod} {request.Url.PathAndQuery} {request.Headers["Origin"]}".TrimEnd());
                 var post = request.HttpMethod == "POST";
                 if (post)
                 {
