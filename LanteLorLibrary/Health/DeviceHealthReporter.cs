@@ -58,10 +58,14 @@ namespace LanteLorLibrary.Health
             data.CommunicationScheme = communicationScheme?.ToString();
             data.HttpOrigin = httpOrigin;
             data.BrowserFilename = browserFilename;
-            if (configurationService != null)
+            try
             {
-                data.LaunchAtLogin = configurationService.GetLaunchAtLogin();
-                data.AutoUpdaterState = configurationService.GetAutoUpdaterState().ToString();
+                data.LaunchAtLogin = configurationService?.GetLaunchAtLogin();
+                data.AutoUpdaterState = configurationService?.GetAutoUpdaterState().ToString();
+            }
+            catch (Exception e)
+            {
+                logger.Error("Could not read the app's settings for the health check", e);
             }
 
             return data;
