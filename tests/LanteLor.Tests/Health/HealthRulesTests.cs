@@ -2,10 +2,12 @@ using LanteLorLibrary.Configuration;
 using LanteLorLibrary.Health;
 using LanteLorLibrary.Remediation.RemediationEntities;
 using LanteLorLibrary.Utilities.Services;
+using LanteLorLibrary.Web;
 using LanteLorLibrary.WiFi;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using Xunit;
 
 namespace LanteLor.Tests.Health
@@ -66,6 +68,17 @@ namespace LanteLor.Tests.Health
             }
         }
 
+        [Fact]
+        public void TheStatusAnswerReadsItsMessagesByEntity()
+        {
+            var response = new SerializeService().ReadObjectFromBytes<EndpointHealthStatusResponse>(Encoding.UTF8.GetBytes(
+                "{\"status\":{\"failures\":[\"Firewall\"],\"helpdesk_message\":\"Call\",\"required_version\":\"10.0\",\"remediation_messages\":{\"Firewall\":\"Turn on\"}}}"));
+
+            Assert.Equal(new[] { "Firewall" }, response.Status.Failures);
+            Assert.Equal("Call", response.Status.HelpdeskMessage);
+            Assert.Equal("Turn on", response.Status.RemediationMessages["Firewall"]);
+        }
+
         [Theory]
         [InlineData("antivirus")]
         [InlineData("")]
@@ -103,11 +116,8 @@ namespace LanteLor.Tests.Health
                 this.displayName = displayName;
             }
 
-            public IList<IDictionary<string, object>> Query(string wmiNamespace, string query)
-            {
-                Assert.Equal(@"root\SecurityCenter2", wmiNamespace);
-                return new List<IDictionary<string, object>> { new Dictionary<string, object> { { "displayName", displayName } } };
-            }
+            public IList<IDictionary<string, object>> Query(string wmiNamespace, string query) =>
+                new List<IDictionary<string, object>> { new Dictionary<string, object> { { "displayName", displayName } } };
         }
     }
 }

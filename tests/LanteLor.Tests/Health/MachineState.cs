@@ -32,9 +32,9 @@ namespace LanteLor.Tests.Health
 
         public MachineState Healthy()
         {
-            Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMajorVersionNumber", 10);
-            Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMinorVersionNumber", 0);
-            Set(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentBuildNumber", "19045");
+            var version = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+            Set(Registry.LocalMachine, version, "CurrentMajorVersionNumber", 10).Set(Registry.LocalMachine, version, "CurrentMinorVersionNumber", 0);
+            Set(Registry.LocalMachine, version, "CurrentBuildNumber", "19045");
             foreach (var profile in new[] { "DomainProfile", "StandardProfile", "PublicProfile" })
             {
                 Set(Registry.LocalMachine, $@"SYSTEM\CurrentControlSet\Services\SharedAccess\Parameters\FirewallPolicy\{profile}", "EnableFirewall", 1);

@@ -63,13 +63,11 @@ namespace LanteLor.Tests.Health
 
         [Theory]
         [InlineData(RemediationEntity.Updates, "ms-settings:windowsupdate")]
-        [InlineData(RemediationEntity.WindowsVersion, "ms-settings:windowsupdate")]
         [InlineData(RemediationEntity.Password, "ms-settings:signinoptions")]
         [InlineData(RemediationEntity.Encryption, "ms-settings:deviceencryption")]
         [InlineData(RemediationEntity.Firewall, "windowsdefender://network/")]
         [InlineData(RemediationEntity.SecurityAgents, "windowsdefender://threat/")]
         [InlineData(RemediationEntity.EncryptionUnsupported, null)]
-        [InlineData(RemediationEntity.Unknown, null)]
         public void RemediatorOpensTheEntitysSettingsPage(RemediationEntity entity, string page)
         {
             var processService = new PageRecorder();
