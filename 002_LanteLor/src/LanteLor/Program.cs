@@ -12,7 +12,6 @@ using LanteLorLibrary.Communication.NamedPipes;
 using LanteLorLibrary.Communication.Rpc;
 using LanteLorLibrary.Configuration;
 using LanteLorLibrary.DesktopSessions.Utilities.Services;
-using LanteLorLibrary.Extensions;
 using LanteLorLibrary.Health;
 using LanteLorLibrary.Toast;
 using LanteLorLibrary.Update;

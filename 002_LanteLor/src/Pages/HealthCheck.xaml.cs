@@ -1,7 +1,6 @@
 using Common.Logging;
 using LanteLor.Components;
 using LanteLor.Models;
-using LanteLor.Pages.Modals;
 using LanteLor.State;
 using LanteLor.State.Actions;
 using LanteLorLibrary.Enums;
@@ -95,7 +94,7 @@ namespace LanteLor.Pages
         private void HealthCheckItem_Click(object sender, RoutedEventArgs e)
         {
             var item = (sender as HealthCheckItem).DataContext as HealthCheckItemModel;
-            if (item.HealthStatus != HealthStatus.Good)
+            if (item.HealthStatus != HealthStatus.Ok)
             {
                 if(item.ExternalRemediation)
                 {
@@ -168,16 +167,16 @@ namespace LanteLor.Pages
             if(RegistryUtilities.IsHealthEntityVisible(RemediationEntity.Updates, RegistryService))
             {
                 HealthItems.Add(new HealthCheckItemModel(RemediationEntity.Updates, healthStatusResources, (data.IsOperatingSystemUpToDate == true) ?
-                HealthStatus.Good : HealthStatus.NeedsRemediation));
+                HealthStatus.Ok : HealthStatus.Critical));
             }
 
-            if (RegistryUtilities.IsHealthEntityVisible(RemediationEntity.LocalPassword, RegistryService) && !RegistryUtilities.IsPasswordCheckDisabled(RegistryService))
+            if (RegistryUtilities.IsHealthEntityVisible(RemediationEntity.Password, RegistryService) && !RegistryUtilities.IsPasswordCheckDisabled(RegistryService))
             {
-                HealthItems.Add(new HealthCheckItemModel(RemediationEntity.LocalPassword, healthStatusResources, 
-                    data.IsPasswordSet == true ? HealthStatus.Good : HealthStatus.NeedsRemediation));
+                HealthItems.Add(new HealthCheckItemModel(RemediationEntity.Password, healthStatusResources, 
+                    data.IsPasswordSet == true ? HealthStatus.Ok : HealthStatus.Critical));
             }
 
-            if (RegistryUtilities.IsHealthEntityVisible(RemediationEntity.DiskEncryption, RegistryService))
+            if (RegistryUtilities.IsHealthEntityVisible(RemediationEntity.Encryption, RegistryService))
             {
                 var stateService = new EncryptionStateService();
                 var encryptionSupported = stateService.IsEncryptionSupported();
@@ -185,22 +184,22 @@ namespace LanteLor.Pages
                 if (!encryptionSupported)
                 {
                     HealthItems.Add(new HealthCheckItemModel(
-                        RemediationEntity.DiskEncryptionNotSupported, 
+                        RemediationEntity.EncryptionUnsupported, 
                         healthStatusResources, 
-                        encryptionSupported ? HealthStatus.Good : HealthStatus.NeedsRemediation)
+                        encryptionSupported ? HealthStatus.Ok : HealthStatus.Critical)
                     );
                 }
                 else
                 {
-                    HealthItems.Add(new HealthCheckItemModel(RemediationEntity.DiskEncryption, healthStatusResources, 
-                        data.IsEncryptionEnabled ? HealthStatus.Good : HealthStatus.NeedsRemediation));
+                    HealthItems.Add(new HealthCheckItemModel(RemediationEntity.Encryption, healthStatusResources, 
+                        data.IsEncryptionEnabled ? HealthStatus.Ok : HealthStatus.Critical));
                 }
             }
 
             if (RegistryUtilities.IsHealthEntityVisible(RemediationEntity.Firewall, RegistryService))
             {
                 HealthItems.Add(new HealthCheckItemModel(RemediationEntity.Firewall, healthStatusResources,
-                    data.IsFirewallEnabled ? HealthStatus.Good : HealthStatus.NeedsRemediation));
+                    data.IsFirewallEnabled ? HealthStatus.Ok : HealthStatus.Critical));
             }
 
             loadingText.Visibility = Visibility.Collapsed;

@@ -1,7 +1,6 @@
 using Common.Logging;
 using LanteLor.Components;
 using LanteLor.Models;
-using LanteLor.Pages.Modals;
 using LanteLor.State;
 using LanteLor.State.Actions;
 using LanteLorLibrary.Remediation;

@@ -16,10 +16,10 @@ namespace LanteLor.Converters
             string imageKey = null;
             switch ((HealthStatus)value)
             {
-                case HealthStatus.Pass:
+                case HealthStatus.Ok:
                     imageKey = "valnovan_icon_checkDrawingImage";
                     break;
-                case HealthStatus.Fail:
+                case HealthStatus.Critical:
                     imageKey = "valnovan_icon_criticalDrawingImage";
                     break;
             }

@@ -17,13 +17,13 @@ namespace LanteLor.Models
         public int ImageHeight { get; private set; }
         public string ItemText => StatusText[HealthStatus];
         public HealthStatus HealthStatus { get; internal set; }
-        public bool NeedsRemediation => HealthStatus != HealthStatus.Pass;
+        public bool NeedsRemediation => HealthStatus != HealthStatus.Ok;
         private Dictionary<HealthStatus, string> StatusText;
         public bool ExternalRemediation => ExternalRemediationCallback != null;
         public Action ExternalRemediationCallback;
 
         public HealthCheckItemModel(RemediationEntity entity, HealthStatusResources healthStatusResources,
-            HealthStatus healthStatus = HealthStatus.Pass, Action externalRemediationCallback = null)
+            HealthStatus healthStatus = HealthStatus.Ok, Action externalRemediationCallback = null)
         {
             RemediationEntity = entity;
             RemediationEntityString = RemediationEntities.EntityToString(RemediationEntity);
@@ -31,8 +31,8 @@ namespace LanteLor.Models
             ImageKey = RemediationEntities.ResourceKeyForEntity(RemediationEntity);
             StatusText = new Dictionary<HealthStatus, string>
             {
-                { HealthStatus.Pass, "" },
-                { HealthStatus.Fail, "" }
+                { HealthStatus.Ok, "" },
+                { HealthStatus.Critical, "" }
             };
             ExternalRemediationCallback = externalRemediationCallback;
             SetPropertiesFromEntity(RemediationEntity, healthStatusResources);
@@ -43,8 +43,8 @@ namespace LanteLor.Models
             ImageWidth = 32;
             ImageHeight = 32;
             var rem_entity_name = entity.ToString();
-            StatusText[HealthStatus.Pass] = healthStatusResources.RetrieveStatusText(rem_entity_name, HealthStatus.Pass);
-            StatusText[HealthStatus.Fail] = healthStatusResources.RetrieveStatusText(rem_entity_name, HealthStatus.Fail);
+            StatusText[HealthStatus.Ok] = healthStatusResources.RetrieveStatusText(rem_entity_name, HealthStatus.Ok);
+            StatusText[HealthStatus.Critical] = healthStatusResources.RetrieveStatusText(rem_entity_name, HealthStatus.Critical);
         }
     }
 }

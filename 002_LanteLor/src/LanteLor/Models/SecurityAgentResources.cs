@@ -1,5 +1,4 @@
 using LanteLorLibrary.Configuration;
-using LanteLorLibrary.Configuration.SecurityAgents;
 using LanteLorLibrary.Utilities;
 using LanteLorLibrary.Utilities.Services;
 using System;

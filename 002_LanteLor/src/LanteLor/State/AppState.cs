@@ -2,7 +2,7 @@ namespace LanteLor.State
 {
     using System.Collections.Generic;
     using Actions;
-    using LanteLor.Components.NavigationFlyout;
+    using static LanteLor.Components.NavigationFlyout;
     using LanteLor.Models;
     using LanteLor.Resources;
     using LanteLorLibrary.Health;

@@ -1,7 +1,7 @@
 namespace LanteLor.State
 {
     using Common.Logging;
-    using LanteLor.Components.NavigationFlyout;
+    using static LanteLor.Components.NavigationFlyout;
     using LanteLor.Models;
     using System.Collections.ObjectModel;
 

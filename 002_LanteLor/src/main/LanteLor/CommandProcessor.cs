@@ -70,16 +70,16 @@ namespace LanteLor
                                 {
                                     continue;
                                 }
-                                else if (remediationEntity == RemediationEntity.Bitlocker)
+                                else if (remediationEntity == RemediationEntity.Encryption)
                                 {
                                     if (encryptionStateService.IsEncryptionSupported())
                                     {
-                                        failures.Add(RemediationEntity.Bitlocker);
+                                        failures.Add(RemediationEntity.Encryption);
                                     }
                                     else
                                     {
                                         logger.Debug("Bitlocker is not supported by this device");
-                                        failures.Add(RemediationEntity.BitlockerNotSupported);
+                                        failures.Add(RemediationEntity.EncryptionUnsupported);
                                     }
                                 }
                                 else

@@ -2,7 +2,7 @@ using LanteLor.Components;
 using LanteLor.Models;
 using LanteLor.State;
 using LanteLorLibrary.Enums;
-using static LanteLorLibrary.Remediation.RemediationEntities;
+using LanteLorLibrary.Remediation.RemediationEntities;
 using LanteLorLibrary.Utilities.Services;
 using Microsoft.Win32;
 using Redux;
@@ -52,7 +52,7 @@ namespace LanteLor.Pages
             Failures = state.RemediationState.Failures;
             HelpdeskText = state.RemediationState.HelpdeskText;
 
-            HealthItems = new ObservableCollection<HealthCheckItemModel>(Failures.Select((entity) => new HealthCheckItemModel(entity, state.HealthStatusResources, HealthStatus.FAIL)));
+            HealthItems = new ObservableCollection<HealthCheckItemModel>(Failures.Select((entity) => new HealthCheckItemModel(entity, state.HealthStatusResources, HealthStatus.Critical)));
 
             if (state?.HealthState?.HealthCheckData == null)
             {
@@ -70,7 +70,7 @@ namespace LanteLor.Pages
         private void HealthCheckItem_Click(object sender, RoutedEventArgs args)
         {
             HealthCheckItemModel model = (sender as HealthCheckItem).DataContext as HealthCheckItemModel;
-            if (model.HealthStatus != HealthStatus.OK)
+            if (model.HealthStatus != HealthStatus.Ok)
             {
                 RemediationEntity entity = model.RemediationEntity;
                 NavigationService.Navigate(new RemediationInstructions(store, entity));

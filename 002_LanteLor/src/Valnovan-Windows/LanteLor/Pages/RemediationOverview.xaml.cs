@@ -3,7 +3,7 @@ using LanteLor.Components;
 using LanteLor.Models;
 using LanteLor.State;
 using LanteLorLibrary.Remediation;
-using static LanteLorLibrary.Remediation.RemediationEntities;
+using LanteLorLibrary.Remediation.RemediationEntities;
 using LanteLorLibrary.Utilities;
 using LanteLorLibrary.Utilities.Services;
 using Redux;
@@ -57,20 +57,20 @@ namespace LanteLor.Pages
             Instructions = state.RemediationResources.FindByEntity(RemediationEntity);
             switch (RemediationEntity)
             {
-                case RemediationEntity.WINDOWS_VERSION:
+                case RemediationEntity.WindowsVersion:
                     var systemService = new SystemService();
                     var registryService = new RegistryService();
                     VersionString = RegistryUtilities.GetWindowsVersion(systemService, registryService).HumanReadable();
                     RequiredVersion = state.RemediationState?.RequiredVersion;
                     break;
 
-                case RemediationEntity.ENCRYPTION_STATE:
+                case RemediationEntity.Encryption:
                     if (new EncryptionStateService().IsEncryptionSupported())
                     {
                         break;
                     }
                     logger.Debug($"Bitlocker is not supported by this version of Windows, overriding encryption remediation");
-                    RemediationEntity = RemediationEntity.BITLOCKER_FEATURES_ERROR;
+                    RemediationEntity = RemediationEntity.EncryptionUnsupported;
                     break;
 
                 default:

@@ -97,7 +97,7 @@ namespace LanteLor.Pages
 
             if (differences.Any())
             {
-                var exceptionItems = new ObservableCollection<RegisteredServerItem>(incomingItems.Except(registeredServers).ToList());
+                var exceptionItems = new ObservableCollection<RegisteredServerItem>(incomingItems.ToList());
 
                 // Need to do this to maintain ordering to handle API responses that are not ordered alphabetically
                 registeredServers.Clear();

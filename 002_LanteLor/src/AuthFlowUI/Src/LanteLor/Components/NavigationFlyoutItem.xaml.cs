@@ -32,7 +32,7 @@ namespace LanteLor.Components
         }
 
         public static readonly DependencyProperty IconProperty =
-            DependencyProperty.Register(nameof(Icon), typeof(string), typeof(NavigationFlyoutItem));
+            DependencyProperty.Register(nameof(Icon), typeof(string), typeof(NavigationFlyoutItem), new PropertyMetadata(""));
 
         public static readonly DependencyProperty TextProperty =
             DependencyProperty.Register(nameof(Text), typeof(object), typeof(NavigationFlyoutItem));

@@ -46,6 +46,7 @@ namespace LanteLor
             this.systemService = systemService;
 
             InitializeComponent();
+            flyout.MenuItemClicked += Flyout_MenuItemClicked;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs eventArgs)
