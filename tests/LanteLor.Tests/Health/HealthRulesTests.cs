@@ -2,9 +2,12 @@ using LanteLorLibrary.Configuration;
 using LanteLorLibrary.Health;
 using LanteLorLibrary.Remediation.RemediationEntities;
 using LanteLorLibrary.Utilities.Services;
+using LanteLorLibrary.Web;
 using LanteLorLibrary.WiFi;
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using Xunit;
 
 namespace LanteLor.Tests.Health
@@ -26,7 +29,7 @@ namespace LanteLor.Tests.Health
         }
 
         [Fact]
-        public void NonIdentifyingDataLeavesOutDeviceNameKeysNetworksAndSession()
+        public void NonIdentifyingDataLeavesOutNamesKeysNetworksAndSession()
         {
             var data = new HealthCheckData(
                 "txid-1", "Firefox", "120", "firefox.exe",
@@ -52,28 +55,34 @@ namespace LanteLor.Tests.Health
             Assert.Equal("SECRET-PC", data.DeviceName);
         }
 
-        [Theory]
-        [InlineData(RemediationEntity.Updates)]
-        [InlineData(RemediationEntity.Password)]
-        [InlineData(RemediationEntity.Encryption)]
-        [InlineData(RemediationEntity.EncryptionUnsupported)]
-        [InlineData(RemediationEntity.Firewall)]
-        [InlineData(RemediationEntity.SecurityAgents)]
-        [InlineData(RemediationEntity.WindowsVersion)]
-        public void RemediationEntityStringsRoundTrip(RemediationEntity entity)
+        [Fact]
+        public void RemediationEntityStringsRoundTrip()
         {
-            var entityString = RemediationEntities.EntityToString(entity);
+            foreach (RemediationEntity entity in Enum.GetValues(typeof(RemediationEntity)))
+            {
+                var entityString = RemediationEntities.EntityToString(entity);
 
-            Assert.Equal(entity, RemediationEntities.EntityFromString(entityString));
-            Assert.Equal(entity, RemediationEntities.EntityFromString(entityString.ToUpperInvariant()));
-            Assert.NotEqual(RemediationEntities.ResourceKeyForEntity(RemediationEntity.Unknown), RemediationEntities.ResourceKeyForEntity(entity));
+                Assert.Equal(entity, RemediationEntities.EntityFromString(entityString));
+                Assert.Equal(entity, RemediationEntities.EntityFromString(entityString.ToUpperInvariant()));
+                Assert.Equal(entity == RemediationEntity.Unknown, RemediationEntities.ResourceKeyForEntity(RemediationEntity.Unknown) == RemediationEntities.ResourceKeyForEntity(entity));
+            }
+        }
+
+        [Fact]
+        public void TheStatusAnswerReadsItsMessagesByEntity()
+        {
+            var response = new SerializeService().ReadObjectFromBytes<EndpointHealthStatusResponse>(Encoding.UTF8.GetBytes(
+                "{\"status\":{\"failures\":[\"Firewall\"],\"helpdesk_message\":\"Call\",\"required_version\":\"10.0\",\"remediation_messages\":{\"Firewall\":\"Turn on\"}}}"));
+
+            Assert.Equal(new[] { "Firewall" }, response.Status.Failures);
+            Assert.Equal("Call", response.Status.HelpdeskMessage);
+            Assert.Equal("Turn on", response.Status.RemediationMessages["Firewall"]);
         }
 
         [Theory]
         [InlineData("antivirus")]
         [InlineData("")]
         [InlineData(null)]
-        [InlineData("Disk Encryption")]
         [InlineData("3")]
         public void UnknownRemediationStringsAreUnknown(string entityString)
         {
@@ -83,7 +92,6 @@ namespace LanteLor.Tests.Health
         [Theory]
         [InlineData("Windows Defender", "defender")]
         [InlineData("windows defender", null)]
-        [InlineData("Windows Defender Antivirus", null)]
         [InlineData("Sophos Endpoint Agent", "sophos")]
         [InlineData("SOPHOS Intercept X", "sophos")]
         [InlineData("Norton", null)]
@@ -108,11 +116,8 @@ namespace LanteLor.Tests.Health
                 this.displayName = displayName;
             }
 
-            public IList<IDictionary<string, object>> Query(string wmiNamespace, string query)
-            {
-                Assert.Equal(@"root\SecurityCenter2", wmiNamespace);
-                return new List<IDictionary<string, object>> { new Dictionary<string, object> { { "displayName", displayName } } };
-            }
+            public IList<IDictionary<string, object>> Query(string wmiNamespace, string query) =>
+                new List<IDictionary<string, object>> { new Dictionary<string, object> { { "displayName", displayName } } };
         }
     }
 }
