@@ -1,5 +1,4 @@
 using LanteLorLibrary.Utilities.Services;
-using LanteLorLibrary.Utilities.Services.Certificates;
 using System;
 using System.IO;
 using System.Net.Http;
@@ -10,30 +9,16 @@ using System.Threading.Tasks;
 namespace LanteLorLibrary.Web
 {
     /// <summary>
-    /// The requests shared by the library's HTTP clients. The services that let a client check the process at the
-    /// other end of a local connection are optional (null when the client does not check).
+    /// The requests shared by the library's HTTP clients.
     /// </summary>
     public abstract class BaseHTTPClient : IBaseHTTPClient
     {
         protected readonly ISerializeService SerializeService;
-        protected readonly IAuthenticodeCertificateService AuthenticodeCertificateService;
-        protected readonly IConnectionService ConnectionService;
-        protected readonly IProcessInfoService ProcessInfoService;
-        protected readonly IProcessService ProcessService;
         protected readonly HttpClient HttpClient;
 
-        protected BaseHTTPClient(ISerializeService serializeService,
-            IAuthenticodeCertificateService authenticodeCertificateService,
-            IConnectionService connectionService,
-            IProcessInfoService processInfoService,
-            IProcessService processService,
-            HttpMessageHandler messageHandler)
+        protected BaseHTTPClient(ISerializeService serializeService, HttpMessageHandler messageHandler)
         {
             SerializeService = serializeService;
-            AuthenticodeCertificateService = authenticodeCertificateService;
-            ConnectionService = connectionService;
-            ProcessInfoService = processInfoService;
-            ProcessService = processService;
             HttpClient = new HttpClient(messageHandler);
         }
 

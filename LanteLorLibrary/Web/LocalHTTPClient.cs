@@ -22,7 +22,7 @@ namespace LanteLorLibrary.Web
             IProcessInfoService processInfoService,
             IProcessService processService,
             HttpMessageHandler messageHandler)
-            : base(serializeService, authenticodeCertificateService, connectionService, processInfoService, processService,
+            : base(serializeService,
                 new ListenerCheckingHandler(authenticodeCertificateService, connectionService, processInfoService, messageHandler ?? new HttpClientHandler()))
         {
         }

@@ -18,7 +18,7 @@ namespace LanteLorLibrary.Web
             IProcessInfoService processInfoService,
             IProcessService processService,
             HttpMessageHandler messageHandler)
-            : base(serializeService, authenticodeCertificateService, connectionService, processInfoService, processService,
+            : base(serializeService,
                 messageHandler ?? new HttpClientHandler
                 {
                     ServerCertificateCustomValidationCallback = serverCertificateService.ValidateServerCertificate
