@@ -1,4 +1,4 @@
-// Stands in for the Common.Logging.NLog adapter package, which no registry here serves (DESIGN §4).
+// Stands in for the Common.Logging.NLog adapter package, which no registry here serves.
 // App.config names it; every Common.Logging logger of the app writes to the NLog logger of the same name,
 // so NLog.config decides where the log goes.
 using System;

@@ -1,5 +1,5 @@
-// Stands in for Microsoft's "SingleInstance.cs" sample (namespace Microsoft.Shell), which no registry serves
-// (DESIGN §4). The first instance owns a named mutex and listens on a named pipe for the command lines of
+// Stands in for Microsoft's "SingleInstance.cs" sample (namespace Microsoft.Shell), which no registry serves.
+// The first instance owns a named mutex and listens on a named pipe for the command lines of
 // later instances; it hands each to SignalExternalCommandLineArgs on the UI dispatcher.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stands in for the Redux.NET 2.0.0 package (namespace Redux), which no registry here serves (DESIGN §4).
+// Stands in for the Redux.NET 2.0.0 package (namespace Redux), which no registry here serves.
 // The store reduces under a lock, then publishes the new state to its subscribers; a new
 // subscriber gets the current state at once.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the Win32 calls of kernel32/advapi32/crypt32 (DESIGN §4):
+// Stand-in for the Win32 calls of kernel32/advapi32/crypt32:
 // - DLL search path and process DACL: succeed and change nothing (Mono loads no DLLs by search path, and has no DACLs).
 // - Authenticode signer read (CryptQueryObject): there is no code signing here; an existing file counts as signed by
 //   the one local test publisher whose PKCS #7 signature the host file holds, a missing file as unsigned.
