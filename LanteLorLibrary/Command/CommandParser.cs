@@ -130,8 +130,7 @@ namespace LanteLorLibrary.Command
         private static Uri GetUri(Dictionary<string, string> query, string key)
         {
             var value = GetValue(query, key);
-            return value != null && Uri.TryCreate(value, UriKind.Absolute, out var uri)
-                && (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp) ? uri : null;
+            return value != null && Uri.TryCreate(value, UriKind.Absolute, out var uri) ? uri : null;
         }
     }
 }

@@ -15,9 +15,9 @@ namespace LanteLorLibrary.Utilities
         }
 
         /// <summary>The full path of the process's executable.</summary>
-        public virtual string FileName => Process.MainModule.FileName;
+        public string FileName => Process.MainModule.FileName;
 
         /// <summary>The terminal-services session the process runs in.</summary>
-        public virtual int SessionId => Process.SessionId;
+        public int SessionId => Process.SessionId;
     }
 }

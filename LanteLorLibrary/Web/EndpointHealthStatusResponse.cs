@@ -18,7 +18,7 @@ namespace LanteLorLibrary.Web
     {
         /// <summary>The failing remediation entities, as RemediationEntities strings.</summary>
         [DataMember(Name = "failures")]
-        public List<string> Failures { get; set; } = new List<string>();
+        public List<string> Failures { get; set; }
 
         [DataMember(Name = "helpdesk_message")]
         public string HelpdeskMessage { get; set; }
@@ -28,6 +28,6 @@ namespace LanteLorLibrary.Web
 
         /// <summary>A message per remediation entity string.</summary>
         [DataMember(Name = "remediation_messages")]
-        public Dictionary<string, string> RemediationMessages { get; set; } = new Dictionary<string, string>();
+        public Dictionary<string, string> RemediationMessages { get; set; }
     }
 }

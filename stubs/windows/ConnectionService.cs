@@ -7,8 +7,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Runtime.InteropServices;
-using System.Text;
 
 namespace LanteLorLibrary.Utilities.Services
 {
@@ -53,7 +51,7 @@ namespace LanteLorLibrary.Utilities.Services
         {
             try
             {
-                return Directory.GetFiles(Path.Combine(processDirectory, "fd")).Any(fd => ReadLink(fd) == socketLink);
+                return Directory.GetFiles(Path.Combine(processDirectory, "fd")).Any(fd => Win32Wrapper.ReadLink(fd) == socketLink);
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
@@ -83,15 +81,5 @@ namespace LanteLorLibrary.Utilities.Services
             }
             return new IPEndPoint(address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address, endPoint.Port);
         }
-
-        private static string ReadLink(string path)
-        {
-            var buffer = new byte[256];
-            var length = readlink(path, buffer, (IntPtr)buffer.Length).ToInt64();
-            return length < 0 ? null : Encoding.UTF8.GetString(buffer, 0, (int)length);
-        }
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern IntPtr readlink(string path, byte[] buffer, IntPtr size);
     }
 }

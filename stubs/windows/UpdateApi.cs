@@ -15,7 +15,7 @@ namespace LanteLorLibrary.Update
         /// The titles of the pending updates. <paramref name="online"/> asks Windows Update's servers rather than
         /// the result of the last scan kept on the device.
         /// </summary>
-        public virtual IList<string> SearchPendingUpdates(bool online)
+        public IList<string> SearchPendingUpdates(bool online)
         {
             return WindowsHost.Items(WindowsHost.Member(WindowsHost.Read(), "pendingUpdates"))
                 .Select(update => WindowsHost.Value(WindowsHost.Member(update, "title")) as string)

@@ -95,7 +95,7 @@ namespace LanteLorLibrary.Utilities
         [DllImport("libc", SetLastError = true)]
         private static extern long readlink(string path, byte[] buffer, ulong size);
 
-        private static string ReadLink(string path)
+        internal static string ReadLink(string path)
         {
             var buffer = new byte[4096];
             var length = readlink(path, buffer, (ulong)buffer.Length);

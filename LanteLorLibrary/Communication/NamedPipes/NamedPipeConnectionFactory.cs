@@ -10,7 +10,7 @@ namespace LanteLorLibrary.Communication.NamedPipes
         /// <summary>
         /// Creates one more server instance of the pipe; instances of one pipe may wait side by side.
         /// </summary>
-        public virtual NamedPipeServerStream CreateServerStream(string pipeName)
+        public NamedPipeServerStream CreateServerStream(string pipeName)
         {
             return new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
                 PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
@@ -19,7 +19,7 @@ namespace LanteLorLibrary.Communication.NamedPipes
         /// <summary>
         /// Creates the client end of the pipe on this machine, not yet connected.
         /// </summary>
-        public virtual NamedPipeClientStream CreateClientStream(string pipeName)
+        public NamedPipeClientStream CreateClientStream(string pipeName)
         {
             return new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
         }

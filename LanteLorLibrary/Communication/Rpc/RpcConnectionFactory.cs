@@ -14,25 +14,22 @@ namespace LanteLorLibrary.Communication.Rpc
         private const int ConnectTimeoutMilliseconds = 5000;
         private readonly NamedPipeService namedPipeService;
         private readonly ISerializeService serializeService;
-        private readonly string pipeName;
 
-        /// <param name="pipeName">optional; the service's pipe by default</param>
-        public RpcConnectionFactory(NamedPipeService namedPipeService, ISerializeService serializeService, string pipeName = PipeName)
+        public RpcConnectionFactory(NamedPipeService namedPipeService, ISerializeService serializeService)
         {
             this.namedPipeService = namedPipeService;
             this.serializeService = serializeService;
-            this.pipeName = pipeName;
         }
 
         public async Task<RpcConnection> AcceptConnection(CancellationToken cancellationToken)
         {
-            var stream = await namedPipeService.WaitForClient(pipeName, cancellationToken).ConfigureAwait(false);
+            var stream = await namedPipeService.WaitForClient(PipeName, cancellationToken).ConfigureAwait(false);
             return new RpcConnection(stream, serializeService);
         }
 
         public async Task<RpcConnection> OpenConnection()
         {
-            var stream = await namedPipeService.ConnectToServer(pipeName, ConnectTimeoutMilliseconds).ConfigureAwait(false);
+            var stream = await namedPipeService.ConnectToServer(PipeName, ConnectTimeoutMilliseconds).ConfigureAwait(false);
             return new RpcConnection(stream, serializeService);
         }
     }

@@ -20,11 +20,10 @@ namespace LanteLorLibrary.Utilities.Services
         private readonly ISystemService systemService;
         private readonly IRegistryService registryService;
 
-        /// <param name="registryService">Reads the switch; null for <see cref="RegistryService"/>.</param>
-        public AutoUpdaterStateService(ISystemService systemService, IRegistryService registryService = null)
+        public AutoUpdaterStateService(ISystemService systemService)
         {
             this.systemService = systemService;
-            this.registryService = registryService ?? new RegistryService();
+            this.registryService = new RegistryService();
         }
 
         public AutoUpdaterState GetAutoUpdaterState()

@@ -27,9 +27,9 @@ namespace LanteLorLibrary.Utilities.Services
         private static readonly ILog logger = LogManager.GetLogger<EncryptionStateService>();
         private readonly IWmiService wmiService;
 
-        public EncryptionStateService(IWmiService wmiService = null)
+        public EncryptionStateService()
         {
-            this.wmiService = wmiService ?? new WmiService();
+            this.wmiService = new WmiService();
         }
 
         public bool IsEncryptionSupported()

@@ -9,7 +9,6 @@ namespace LanteLorLibrary.Utilities.Services
     /// </summary>
     public class RpcClientService : IRpcClientService
     {
-        private static readonly TimeSpan ResponseTimeout = TimeSpan.FromSeconds(30);
         private readonly IRpcConnectionFactory connectionFactory;
 
         public RpcClientService(IRpcConnectionFactory connectionFactory)
@@ -60,12 +59,7 @@ namespace LanteLorLibrary.Utilities.Services
             using (var connection = await connectionFactory.OpenConnection().ConfigureAwait(false))
             {
                 await connection.Send(request).ConfigureAwait(false);
-                var receive = connection.Receive<RpcResponse>();
-                if (await Task.WhenAny(receive, Task.Delay(ResponseTimeout)).ConfigureAwait(false) != receive)
-                {
-                    throw new TimeoutException($"The crypto service did not answer {request.Method}");
-                }
-                var response = await receive.ConfigureAwait(false);
+                var response = await connection.Receive<RpcResponse>().ConfigureAwait(false);
                 if (!string.IsNullOrEmpty(response.Error))
                 {
                     throw new InvalidOperationException($"The crypto service refused {request.Method}: {response.Error}");

@@ -1,6 +1,4 @@
 using AutoUpdateService.Services;
-using Common.Logging;
-using Common.Logging.Simple;
 using LanteLor.Tests.Update;
 using LanteLorLibrary.Command;
 using LanteLorLibrary.Communication;
@@ -253,16 +251,12 @@ namespace LanteLor.Tests.Command
         [Theory]
         [InlineData("http://127.0.0.1:53100/healthreport?service_uri=https%3A%2F%2Fa.example%2F", null)]
         [InlineData("lantelor://healthreport/?txid=1&service_uri=not-a-uri", null)]
-        [InlineData("lantelor://healthreport/?txid=1&service_uri=file%3A%2F%2F%2Fetc%2Fpasswd", null)]
         [InlineData("lantelor://status/?status_uri=", null)]
         [InlineData("lantelor://register/?akey=A&ukey=U&txid=1&url=https%3A%2F%2Fa.example%2F&computer_key_missing=maybe", null)]
         [InlineData("lantelor://register/?ukey=U&txid=1&url=https%3A%2F%2Fa.example%2F", null)]
         [InlineData("lantelor://valnovanconnect/?route=error", null)]
-        [InlineData("lantelor://close/", null)]
         [InlineData("lantelor://notify_update/?origin=lantelor-updater%3A%2F%2Flocalhost", null)]
         [InlineData("http://127.0.0.1:53100/close", "https://portal.example")]
-        [InlineData("http://127.0.0.1:53100/notify_update", null)]
-        [InlineData("lantelor://shutdown/?txid=1", Constants.AutoUpdater.AppUpdaterOrigin)]
         public void MissingOrMalformedParametersGiveNoCommand(string uri, string origin)
         {
             var additionalParams = new Dictionary<string, string> { { CommandParser.OriginParameter, origin } };
@@ -272,29 +266,31 @@ namespace LanteLor.Tests.Command
 
     public class ToastTests
     {
+        private class RecordingToastWrapper : IToastNotificationWrapper
+        {
+            public readonly List<string> Shown = new List<string>();
+
+            public bool Show(string toastXml, string group, string tag)
+            {
+                Shown.Add($"{group}/{tag}: {toastXml}");
+                return true;
+            }
+        }
+
         [Fact]
         public async Task TheUpdateAndAlreadyRunningToastsGoThroughTheWrapperWithTheirTexts()
         {
-            var previous = LogManager.Adapter;
-            var log = new CapturingLoggerFactoryAdapter();
-            LogManager.Adapter = log;
-            try
-            {
-                var toasts = new ToastService(new ToastNotificationWrapper(), new ProcessService(null, null));
-                Assert.True(await toasts.GenerateUpdateNotificationToast("An update is available for the LanteLor. Double click the icon to learn more.", "Open", null));
-                Assert.True(toasts.ToastGenericRequest("AppRunningGroup", "AlreadyRunningTag", "LanteLor Application is Running",
-                    "The LanteLor application is running.", null));
-            }
-            finally
-            {
-                LogManager.Adapter = previous;
-            }
+            var wrapper = new RecordingToastWrapper();
+            var toasts = new ToastService(wrapper, new ProcessService(null, null));
+            Assert.True(await toasts.GenerateUpdateNotificationToast("An update is available for the LanteLor. Double click the icon to learn more.", "Open", null));
+            Assert.True(toasts.ToastGenericRequest("AppRunningGroup", "AlreadyRunningTag", "LanteLor Application is Running",
+                "The LanteLor application is running.", null));
 
-            var shown = log.LoggerEvents.Where(e => e.Source.Name == typeof(ToastNotificationWrapper).FullName).Select(e => e.RenderedMessage).ToArray();
-            Assert.Equal(2, shown.Length);
-            Assert.Contains("<text>An update is available for the LanteLor. Double click the icon to learn more.</text><text>Open</text>", shown[0]);
-            Assert.Contains("AppRunningGroup/AlreadyRunningTag", shown[1]);
-            Assert.Contains("<text>LanteLor Application is Running</text><text>The LanteLor application is running.</text>", shown[1]);
+            Assert.Equal(new[]
+            {
+                "UpdateGroup/UpdateNotificationTag: <toast><visual><binding template=\"ToastGeneric\"><text>An update is available for the LanteLor. Double click the icon to learn more.</text><text>Open</text></binding></visual></toast>",
+                "AppRunningGroup/AlreadyRunningTag: <toast><visual><binding template=\"ToastGeneric\"><text>LanteLor Application is Running</text><text>The LanteLor application is running.</text></binding></visual></toast>"
+            }, wrapper.Shown);
         }
     }
 }

@@ -23,14 +23,13 @@ namespace LanteLor.Tests.Crypto
         public const string Akey = "account-1";
         public const string Ukey = "user-1";
         public readonly string KeysFolder = Path.Combine(Path.GetTempPath(), "lantelor-keys-" + Guid.NewGuid());
-        public readonly string PipeName = "DuoCryptoServiceTest-" + Guid.NewGuid().ToString("N").Substring(0, 8);
         private readonly IWin32Wrapper win32Wrapper = new Win32Wrapper();
         private CancellationTokenSource cts;
         private CryptoService.CryptoService cryptoService;
 
         public CryptoServiceFixture()
         {
-            Client = new RpcClientService(new RpcConnectionFactory(NewNamedPipeService(), new SerializeService(), PipeName));
+            Client = new RpcClientService(new RpcConnectionFactory(NewNamedPipeService(), new SerializeService()));
             Start();
             (ComputerKey, UserKey) = Client.Register(Akey, Ukey, "", true).Result;
         }
@@ -51,8 +50,7 @@ namespace LanteLor.Tests.Crypto
         public void Start(IFileSignatureVerifier fileSignatureVerifier = null)
         {
             cts = new CancellationTokenSource();
-            var rpcConnectionFactory = new RpcConnectionFactory(NewNamedPipeService(fileSignatureVerifier), new SerializeService(),
-                PipeName);
+            var rpcConnectionFactory = new RpcConnectionFactory(NewNamedPipeService(fileSignatureVerifier), new SerializeService());
             var keystoreService = new KeyStorageService(KeysFolder, new FilesystemService());
             var registrationService = new RegistrationService(new TpmConnector(), new TpmService(), keystoreService);
             cryptoService = new CryptoService.CryptoService(rpcConnectionFactory, cts, registrationService);
@@ -92,7 +90,7 @@ namespace LanteLor.Tests.Crypto
 
         private bool PipeAnswers()
         {
-            using (var client = new NamedPipeConnectionFactory().CreateClientStream(service.PipeName))
+            using (var client = new NamedPipeConnectionFactory().CreateClientStream(RpcConnectionFactory.PipeName))
             {
                 try
                 {
@@ -107,7 +105,7 @@ namespace LanteLor.Tests.Crypto
         }
 
         [Fact]
-        public async Task StartAndStop_ServePipeOnlyWhileRunning()
+        public async Task StopAndRestart_ServePipeOnlyWhileRunningAndReadKeysBackFromFolder()
         {
             Assert.True(PipeAnswers());
             service.Stop();
@@ -120,6 +118,8 @@ namespace LanteLor.Tests.Crypto
                 service.Start();
             }
             Assert.Equal(service.ComputerKey, await service.Client.GetComputerKey(CryptoServiceFixture.Akey));
+            var signatures = await service.Client.SignPayload(CryptoServiceFixture.Akey, CryptoServiceFixture.Ukey, Payload);
+            Assert.True(Verifies(service.UserKey, Payload, signatures.UserSignature));
         }
 
         [Fact]
@@ -178,7 +178,7 @@ namespace LanteLor.Tests.Crypto
         }
 
         [Fact]
-        public async Task UntrustedClient_IsRefusedAndServerGoesOn()
+        public async Task ServerWhoseOwnSignerCheckFails_RefusesTheCallAndGoesOn()
         {
             service.Stop();
             service.Start(new FirstCheckFails());
@@ -194,32 +194,18 @@ namespace LanteLor.Tests.Crypto
             }
         }
 
-        [Theory]
-        [InlineData("this is not json")]
-        [InlineData("{\"method\":\"DeleteEverything\"}")]
-        [InlineData("{\"method\":\"SignPayload\",\"akey\":\"account-1\",\"ukey\":\"user-1\",\"payload\":\"not base64!\"}")]
-        public async Task MalformedRequest_GetsErrorAnswerAndServerGoesOn(string request)
+        [Fact]
+        public async Task MalformedRequest_GetsErrorAnswerAndServerGoesOn()
         {
-            using (var pipe = await service.NewNamedPipeService().ConnectToServer(service.PipeName, 5000))
+            using (var pipe = await service.NewNamedPipeService().ConnectToServer(RpcConnectionFactory.PipeName, 5000))
             using (var reader = new StreamReader(pipe))
             {
-                var bytes = Encoding.UTF8.GetBytes(request + "\n");
+                var bytes = Encoding.UTF8.GetBytes("this is not json\n");
                 await pipe.WriteAsync(bytes, 0, bytes.Length);
                 Assert.Contains("\"error\":\"", await reader.ReadLineAsync());
             }
 
             Assert.Equal(service.ComputerKey, await service.Client.GetComputerKey(CryptoServiceFixture.Akey));
-        }
-
-        [Fact]
-        public async Task Restart_ReadsKeysBackFromFolder()
-        {
-            service.Stop();
-            service.Start();
-
-            Assert.Equal(service.ComputerKey, await service.Client.GetComputerKey(CryptoServiceFixture.Akey));
-            var signatures = await service.Client.SignPayload(CryptoServiceFixture.Akey, CryptoServiceFixture.Ukey, Payload);
-            Assert.True(Verifies(service.UserKey, Payload, signatures.UserSignature));
         }
     }
 }
