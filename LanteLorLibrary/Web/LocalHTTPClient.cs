@@ -47,7 +47,12 @@ namespace LanteLorLibrary.Web
             {
                 var listener = new IPEndPoint(IPAddress.Loopback, request.RequestUri.Port);
                 var processId = this.connectionService.GetOwningProcessId(listener, new IPEndPoint(IPAddress.Any, 0));
-                var executable = processId == null ? null : this.processInfoService.GetProcessImagePath(processId.Value);
+                if (processId == null)
+                {
+                    // nothing listens on the port: the request fails as a refused connection
+                    return base.SendAsync(request, cancellationToken);
+                }
+                var executable = this.processInfoService.GetProcessImagePath(processId.Value);
                 var result = executable == null ? AuthenticodeCertCheckResult.Fail
                     : this.authenticodeCertificateService.CheckSignatureMatchesCurrentApp(executable);
                 if (result != AuthenticodeCertCheckResult.Success)

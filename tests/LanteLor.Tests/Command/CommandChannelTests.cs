@@ -192,10 +192,12 @@ namespace LanteLor.Tests.Command
             Assert.IsType<StatusCommand>(Assert.Single(app.Commands));
         }
 
-        private static ValnovanConnectService ConnectService(IAuthenticodeCertificateService authenticode) => new ValnovanConnectService(
-            new LocalHTTPClient(new SerializeService(), authenticode, new ConnectionService(null), new ProcessInfoService(null, null),
-                new ProcessService(null, null), null),
-            Constants.ValnovanConnect.HttpListenerPortRange);
+        private static LocalHTTPClient LocalClient(IAuthenticodeCertificateService authenticode) => new LocalHTTPClient(
+            new SerializeService(), authenticode, new ConnectionService(null), new ProcessInfoService(null, null),
+            new ProcessService(null, null), null);
+
+        private static ValnovanConnectService ConnectService(IAuthenticodeCertificateService authenticode) =>
+            new ValnovanConnectService(LocalClient(authenticode), Constants.ValnovanConnect.HttpListenerPortRange);
 
         [Fact]
         public async Task ValnovanConnectIsFoundOnItsPortsAndReceivesTheConfig()
@@ -204,6 +206,10 @@ namespace LanteLor.Tests.Command
             Assert.Null(await connect.GetStatus());
 
             var port = Constants.ValnovanConnect.HttpListenerPortRange[1];
+            // with nothing listening the request fails as a refused connection, not as a listener refused
+            var refused = await Assert.ThrowsAsync<HttpRequestException>(
+                () => LocalClient(Authenticode).GetJson<ValnovanConnectStatusResponse>(new Uri($"http://127.0.0.1:{port}/status")));
+            Assert.Equal(SocketError.ConnectionRefused, Assert.IsType<SocketException>(refused.InnerException).SocketErrorCode);
             using (var service = new LocalServer(port))
             {
                 service.Bodies["/status"] = Encoding.UTF8.GetBytes("{\"registered_scopes\":[\"https://a.example\",\"https://b.example\"],\"version\":\"2.1.0\"}");
