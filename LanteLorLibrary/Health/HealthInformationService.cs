@@ -12,22 +12,6 @@ using System.Threading.Tasks;
 namespace LanteLorLibrary.Health
 {
     /// <summary>
-    /// Collects the device's health facts and names the app.
-    /// </summary>
-    public interface IHealthInformationService
-    {
-        string GetApplicationName();
-
-        string GetApplicationVersion();
-
-        /// <summary>
-        /// Collects the health facts. <paramref name="checkForOsUpdates"/> searches for Windows updates afresh; otherwise
-        /// the last search's answer is used (and a search is made only when there was none).
-        /// </summary>
-        Task<HealthCheckData> GetHealthCheckData(bool checkForOsUpdates, string desktopSessionKey);
-    }
-
-    /// <summary>
     /// Collects each fact through its service. Every service but the assembly may be null (the abbreviated health check
     /// passes null for several); then its facts stay null, as do the facts whose service fails. No fact comes from the
     /// file, package and Authenticode services yet; the constructor takes them as the app passes them.

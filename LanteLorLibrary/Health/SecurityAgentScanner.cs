@@ -9,15 +9,6 @@ using System.Linq;
 namespace LanteLorLibrary.Health
 {
     /// <summary>
-    /// Finds the security agents on the device.
-    /// </summary>
-    public interface ISecurityAgentScanner
-    {
-        /// <summary>The antivirus products Security Center knows that security.agents.json maps.</summary>
-        List<SecurityAgent> GetSecurityAgents();
-    }
-
-    /// <summary>
     /// Maps the antivirus products of Windows Security Center (WMI root\SecurityCenter2 AntiVirusProduct) to the labels
     /// of the vendor's service, with the version their Uninstall registry key names.
     /// </summary>

@@ -4,19 +4,6 @@ using System.Timers;
 namespace LanteLorLibrary.Utilities
 {
     /// <summary>
-    /// A repeating timer.
-    /// </summary>
-    public interface ITimer : IDisposable
-    {
-        event EventHandler Elapsed;
-
-        /// <summary>Starts raising <see cref="Elapsed"/> every <paramref name="interval"/>.</summary>
-        void Start(TimeSpan interval);
-
-        void Stop();
-    }
-
-    /// <summary>
     /// <see cref="ITimer"/> over <see cref="System.Timers.Timer"/>.
     /// </summary>
     public class TimerAdapter : ITimer

@@ -17,15 +17,4 @@ namespace LanteLorLibrary.WiFi
         [DataMember(Name = "connected")]
         public bool IsConnected { get; set; }
     }
-
-    /// <summary>
-    /// Reads the Wi-Fi networks the device's wireless interfaces see.
-    /// </summary>
-    public interface IWiFiService
-    {
-        /// <summary>
-        /// The networks seen now, their SSID and BSSID hashed with <paramref name="salt"/>.
-        /// </summary>
-        System.Collections.Generic.IList<WiFiNetwork> GetNetworks(string salt);
-    }
 }

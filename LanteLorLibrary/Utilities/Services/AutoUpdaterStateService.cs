@@ -3,14 +3,6 @@ using LanteLorLibrary.Enums;
 namespace LanteLorLibrary.Utilities.Services
 {
     /// <summary>
-    /// The state of the automatic updater.
-    /// </summary>
-    public interface IAutoUpdaterStateService
-    {
-        AutoUpdaterState GetAutoUpdaterState();
-    }
-
-    /// <summary>
     /// Reads the updater's switch, HKLM\SOFTWARE\Valnovan\LanteLor\AutoUpdater\ShouldAutomaticallyUpdate ("0" is off),
     /// and whether its service, LanteLorUpdateService, is installed.
     /// </summary>

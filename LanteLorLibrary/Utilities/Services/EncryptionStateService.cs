@@ -5,18 +5,6 @@ using System.Linq;
 namespace LanteLorLibrary.Utilities.Services
 {
     /// <summary>
-    /// BitLocker support and state.
-    /// </summary>
-    public interface IEncryptionStateService
-    {
-        /// <summary>Whether this Windows offers BitLocker (its WMI provider is present).</summary>
-        bool IsEncryptionSupported();
-
-        /// <summary>Whether every fixed volume (the OS volume and fixed data volumes) is protected by BitLocker.</summary>
-        bool IsEncryptionEnabled();
-    }
-
-    /// <summary>
     /// Reads BitLocker's state through WMI (Win32_EncryptableVolume).
     /// </summary>
     public class EncryptionStateService : IEncryptionStateService

@@ -1,12 +1,5 @@
 namespace LanteLorLibrary.Utilities.Services
 {
-    /// <summary>
-    /// Installed-package information for the health check. No caller asks it anything yet.
-    /// </summary>
-    public interface IPackageService
-    {
-    }
-
     public class PackageService : IPackageService
     {
     }

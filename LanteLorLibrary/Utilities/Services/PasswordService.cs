@@ -3,14 +3,6 @@ using System.Collections.Concurrent;
 
 namespace LanteLorLibrary.Utilities.Services
 {
-    /// <summary>
-    /// Remembers for an hour whether a user's account requires a password, so that the account is not asked on every check.
-    /// </summary>
-    public interface IPasswordPresenceCache
-    {
-        bool IsPasswordSet(string userName);
-    }
-
     public class PasswordPresenceCache : IPasswordPresenceCache
     {
         private static readonly TimeSpan Lifetime = TimeSpan.FromHours(1);
@@ -36,14 +28,6 @@ namespace LanteLorLibrary.Utilities.Services
 
             return answer.Item1;
         }
-    }
-
-    /// <summary>
-    /// Whether the user signed in at the console has a password.
-    /// </summary>
-    public interface IPasswordService
-    {
-        bool IsPasswordSet();
     }
 
     public class PasswordService : IPasswordService

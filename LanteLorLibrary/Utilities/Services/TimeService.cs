@@ -2,14 +2,6 @@ using System;
 
 namespace LanteLorLibrary.Utilities.Services
 {
-    /// <summary>
-    /// The clock.
-    /// </summary>
-    public interface ITimeService
-    {
-        DateTime UtcNow { get; }
-    }
-
     public class TimeService : ITimeService
     {
         public DateTime UtcNow => DateTime.UtcNow;
