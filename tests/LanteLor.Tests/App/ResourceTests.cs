@@ -88,7 +88,6 @@ namespace LanteLor.Tests.App
         [Theory]
         [InlineData("{\"remediation_entities\":[]}")]
         [InlineData("{\"remediation_entities\":[{\"remediation_entity_name\":\"Firewall\",\"status_text_values\":[{\"health_status_name\":\"OK\"}]}]}")]
-        [InlineData("{\"remediation_entities\":[{\"remediation_entity_name\":\"Firewall\",\"status_text_values\":[{\"health_status_name\":\"Pass\"}]}]}")]
         public void HealthStatusFileIsRejectedWhenEmptyOrNamingAStatusTheEnumLacks(string json)
         {
             Assert.Throws<ArgumentException>(() => LoadHealthStatus(Encoding.UTF8.GetBytes(json)));

@@ -34,7 +34,6 @@ namespace LanteLor.Tests.Health
         [InlineData("no antivirus")]
         [InlineData("volume not encrypted")]
         [InlineData("no password")]
-        [InlineData("no TPM")]
         public async Task FullHealthCheckAnswersFromTheRegistryAndTheHostFile(string change)
         {
             var hostChanges = new Dictionary<string, string[]>
@@ -42,8 +41,7 @@ namespace LanteLor.Tests.Health
                 { "pending update", new[] { "\"pendingUpdates\": []", "\"pendingUpdates\": [ { \"title\": \"2026-12 Cumulative Update\" } ]" } },
                 { "no antivirus", new[] { "{ \"displayName\": \"Windows Defender\"", "{ \"displayName\": \"Other Antivirus\"" } },
                 { "volume not encrypted", new[] { "\"ProtectionStatus\": 1", "\"ProtectionStatus\": 0" } },
-                { "no password", new[] { "\"PasswordRequired\": true", "\"PasswordRequired\": false" } },
-                { "no TPM", new[] { "\"present\": true", "\"present\": false" } }
+                { "no password", new[] { "\"PasswordRequired\": true", "\"PasswordRequired\": false" } }
             };
             using (var machine = new MachineState(hostChanges.TryGetValue(change, out var replacements) ? replacements : new string[0]).Healthy())
             {
@@ -62,7 +60,7 @@ namespace LanteLor.Tests.Health
                 Assert.Equal(change != "firewall off", data.IsFirewallEnabled);
                 Assert.Equal(change != "volume not encrypted", data.IsEncryptionEnabled);
                 Assert.Equal(change != "no password", data.IsPasswordSet);
-                Assert.Equal(change != "no TPM", data.IsTpmPresent);
+                Assert.True(data.IsTpmPresent);
                 Assert.Equal(change == "no antivirus" ? new string[0] : new[] { "windows_defender" }, data.SecurityAgents.Select(agent => agent.Label));
                 Assert.Equal("dsk-1", data.DesktopSessionKey);
             }

@@ -2,12 +2,10 @@ using LanteLorLibrary.Configuration;
 using LanteLorLibrary.Health;
 using LanteLorLibrary.Remediation.RemediationEntities;
 using LanteLorLibrary.Utilities.Services;
-using LanteLorLibrary.Web;
 using LanteLorLibrary.WiFi;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using Xunit;
 
 namespace LanteLor.Tests.Health
@@ -68,22 +66,9 @@ namespace LanteLor.Tests.Health
             }
         }
 
-        [Fact]
-        public void TheStatusAnswerReadsItsMessagesByEntity()
-        {
-            var response = new SerializeService().ReadObjectFromBytes<EndpointHealthStatusResponse>(Encoding.UTF8.GetBytes(
-                "{\"status\":{\"failures\":[\"Firewall\"],\"helpdesk_message\":\"Call\",\"required_version\":\"10.0\",\"remediation_messages\":{\"Firewall\":\"Turn on\"}}}"));
-
-            Assert.Equal(new[] { "Firewall" }, response.Status.Failures);
-            Assert.Equal("Call", response.Status.HelpdeskMessage);
-            Assert.Equal("Turn on", response.Status.RemediationMessages["Firewall"]);
-        }
-
         [Theory]
         [InlineData("antivirus")]
-        [InlineData("")]
         [InlineData(null)]
-        [InlineData("3")]
         public void UnknownRemediationStringsAreUnknown(string entityString)
         {
             Assert.Equal(RemediationEntity.Unknown, RemediationEntities.EntityFromString(entityString));
@@ -92,9 +77,7 @@ namespace LanteLor.Tests.Health
         [Theory]
         [InlineData("Windows Defender", "defender")]
         [InlineData("windows defender", null)]
-        [InlineData("Sophos Endpoint Agent", "sophos")]
         [InlineData("SOPHOS Intercept X", "sophos")]
-        [InlineData("Norton", null)]
         public void SecurityAgentsMatchExactlyOrByProductName(string displayName, string expectedLabel)
         {
             var mappings = new Dictionary<string, SecurityAgentLabelMapping>

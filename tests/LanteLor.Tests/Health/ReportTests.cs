@@ -55,7 +55,7 @@ namespace LanteLor.Tests.Health
         }
 
         [Fact]
-        public async Task ARefusedSignedReportThrowsSoTheUnsignedOneIsSent()
+        public async Task ARefusedSecurePayloadThrowsWhileAFailedHealthReportIsOnlyLogged()
         {
             using (var service = new LocalServer { PostStatusCode = 500 })
             {

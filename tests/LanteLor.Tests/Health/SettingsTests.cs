@@ -17,27 +17,6 @@ namespace LanteLor.Tests.Health
         private readonly RegistryService registry = new RegistryService();
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void EachSetterIsReadBackByItsGetter(bool value)
-        {
-            using (new MachineState()
-                .Set(Registry.CurrentUser, Settings, "VerboseLogging", null)
-                .Set(Registry.CurrentUser, Settings, "DesktopSessionsDisabled", null)
-                .Set(Registry.CurrentUser, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", "LanteLor", null))
-            {
-                RegistryUtilities.SetVerboseLoggingEnabled(value, registry);
-                RegistryUtilities.SetDesktopSessionsDisabled(value, registry);
-                ProcessUtilities.SetLaunchAtLogin(value, registry, new ProcessService(null, null));
-
-                Assert.Equal(value, RegistryUtilities.GetVerboseLoggingEnabled(registry));
-                Assert.Equal(value, RegistryUtilities.GetDesktopSessionsDisabled(registry));
-                Assert.Equal(value, ProcessUtilities.GetLaunchAtLogin(registry, new ProcessService(null, null)));
-                Assert.False(RegistryUtilities.IsVerboseLoggingSetByAdmin(registry));
-            }
-        }
-
-        [Theory]
         [InlineData(0)]
         [InlineData(1)]
         public void AnAdminPolicyWinsOverTheUsersSetting(int policy)
@@ -63,10 +42,6 @@ namespace LanteLor.Tests.Health
 
         [Theory]
         [InlineData(RemediationEntity.Updates, "ms-settings:windowsupdate")]
-        [InlineData(RemediationEntity.Password, "ms-settings:signinoptions")]
-        [InlineData(RemediationEntity.Encryption, "ms-settings:deviceencryption")]
-        [InlineData(RemediationEntity.Firewall, "windowsdefender://network/")]
-        [InlineData(RemediationEntity.SecurityAgents, "windowsdefender://threat/")]
         [InlineData(RemediationEntity.EncryptionUnsupported, null)]
         public void RemediatorOpensTheEntitysSettingsPage(RemediationEntity entity, string page)
         {

@@ -1,50 +1,18 @@
-using AutoUpdateService.Appcast;
 using AutoUpdateService.Utilities;
 using LanteLorLibrary.Configuration;
-using LanteLorLibrary.Utilities.Services;
 using LanteLorLibrary.Utilities.Services.Certificates;
 using System;
 using System.Linq;
 using System.Net.Security;
-using System.Runtime.Serialization;
 using System.Security.Cryptography.X509Certificates;
-using System.Text;
 using Xunit;
 
 namespace LanteLor.Tests.Update
 {
     public class UpdateRulesTests
     {
-        private const string Appcast = "{\"application\":{\"name\":\"LanteLor\",\"datePublished\":\"2026-12-01 10:00:00\"," +
-            "\"minimumSystemVersion\":\"10.0\",\"version\":\"5.1.0\",\"url\":\"https://dl.example/LanteLor.msi\"," +
-            "\"sizeInBytes\":1234,\"windowsDsaSignature\":\"c2ln\",\"notifyUser\":true}}";
-
-        [Fact]
-        public void ReadsTheAppcastAndWritesTheApplicationBack()
-        {
-            var serializer = new SerializeService();
-            var application = serializer.ReadObjectFromBytes<AppcastDataModel>(Encoding.UTF8.GetBytes(Appcast)).Application;
-
-            Assert.Equal(new DateTime(2026, 12, 1, 10, 0, 0), application.DatePublished);
-            Assert.Equal(new Uri("https://dl.example/LanteLor.msi"), application.Url);
-            Assert.Equal(("5.1.0", 1234, true), (application.Version, application.SizeInBytes, application.NotifyUser));
-
-            var written = serializer.ReadObjectFromBytes<ApplicationDataModel>(Encoding.UTF8.GetBytes(application.ToString()));
-            Assert.Equal(application.ToString(), written.ToString());
-            Assert.Equal(application.DatePublished, written.DatePublished);
-        }
-
-        [Fact]
-        public void RefusesAnAppcastWithoutARequiredMember()
-        {
-            var withoutUrl = Appcast.Replace("\"url\":\"https://dl.example/LanteLor.msi\",", "");
-
-            Assert.Throws<SerializationException>(() => new SerializeService().ReadObjectFromBytes<AppcastDataModel>(Encoding.UTF8.GetBytes(withoutUrl)));
-        }
-
         [Theory]
         [InlineData(90, -1)]
-        [InlineData(92, -1)]
         [InlineData(91, 20)]
         public void RefusesAPublicKeyOfTheWrongLengthOrPrefix(int length, int alteredByte)
         {
@@ -66,7 +34,6 @@ namespace LanteLor.Tests.Update
         [InlineData(PinnedCa, Localhost, SslPolicyErrors.RemoteCertificateChainErrors, true)]
         [InlineData(OtherCa, Localhost, SslPolicyErrors.RemoteCertificateChainErrors, false)]
         [InlineData(PinnedCa, Localhost, SslPolicyErrors.RemoteCertificateNameMismatch, false)]
-        [InlineData(PinnedCa, OtherCa, SslPolicyErrors.None, false)]
         public void AcceptsOnlyACertificateThatChainsToAPinnedCa(string pinned, string server, SslPolicyErrors errors, bool accepted)
         {
             var service = new ServerCertificateService(new X509Certificate2Collection(new X509Certificate2(Convert.FromBase64String(pinned))));

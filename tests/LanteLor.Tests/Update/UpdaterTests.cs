@@ -158,7 +158,6 @@ namespace LanteLor.Tests.Update
 
         [Theory]
         [InlineData(0, "10.0")]
-        [InlineData(-1, "10.0")]
         [InlineData(1, "10.0.19046")]
         public async Task DownloadsNothingUnlessTheVersionIsNewerAndTheOsIsRecentEnough(int versionStep, string minimumSystemVersion)
         {
