@@ -83,6 +83,9 @@ namespace LanteLor.Tests.App
                     Assert.True(entity == RemediationEntity.WindowsVersion || text.Length > 0, $"{entity} {status}");
                 }
             }
+
+            // an entity the file does not list has no text
+            Assert.Equal("", resources.RetrieveStatusText(RemediationEntity.Unknown.ToString(), HealthStatus.Critical));
         }
 
         [Theory]

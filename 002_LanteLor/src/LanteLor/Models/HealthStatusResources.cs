@@ -60,7 +60,7 @@ namespace LanteLor.Models
 
         public string RetrieveStatusText(string remediationEntity, HealthStatus status)
         {
-            var statusTextDict = HealthStatusTextDict[remediationEntity];
+            HealthStatusTextDict.TryGetValue(remediationEntity, out var statusTextDict);
             if (statusTextDict == null || !statusTextDict.ContainsKey(status))
             {
                 return string.Empty;

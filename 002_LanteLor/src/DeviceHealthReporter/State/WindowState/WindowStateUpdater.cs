@@ -51,7 +51,7 @@ namespace LanteLor.State
                 // When already minimized, hide the window entirely.
                 window.Hide();
             }
-            else
+            else if (window != null)
             {
                 window.WindowState = WindowState.Minimized;
             }

@@ -71,6 +71,7 @@ namespace LanteLor.Pages
                     }
                     logger.Debug($"Bitlocker is not supported by this version of Windows, overriding encryption remediation");
                     RemediationEntity = RemediationEntity.EncryptionUnsupported;
+                    ImageKey = RemediationEntities.ResourceKeyForEntity(RemediationEntity);
                     break;
 
                 default:

@@ -73,7 +73,7 @@ namespace LanteLor.Pages
             }
             else
             {
-                alertImage = "critical";
+                alertImage = "check";
             }
             return $"valnovan_icon_{alertImage}DrawingImage";
         }

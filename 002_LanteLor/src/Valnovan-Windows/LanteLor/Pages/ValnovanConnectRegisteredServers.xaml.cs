@@ -92,8 +92,13 @@ namespace LanteLor.Pages
         private void HandleState(AppState appState)
         {
             LanteLorLibrary.Web.ValnovanConnectStatus status = appState.ValnovanConnectStatus;
+            if (status == null)
+            {
+                return;
+            }
+
             var incomingItems = RegisteredScopesToItems(status.Status.RegisteredScopes);
-            var differences = incomingItems.Except(registeredServers);
+            var differences = incomingItems.Except(registeredServers).Concat(registeredServers.Except(incomingItems));
 
             if (differences.Any())
             {

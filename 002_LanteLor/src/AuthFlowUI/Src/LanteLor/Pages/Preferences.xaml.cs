@@ -121,8 +121,10 @@ namespace LanteLor.Pages
                 }
                 else // date format is localized, and if not one of the above exceptions, takes a US date format ie) 5/10/2022
                 {
+                    var culture = Thread.CurrentThread.CurrentCulture;
                     Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
                     updatedDate.Text = fileService.GetAssemblyUpdatedDate(Assembly.GetExecutingAssembly()) ?? "";
+                    Thread.CurrentThread.CurrentCulture = culture;
                 }
 
             launchAtLoginCheckBox.IsChecked = ProcessUtilities.GetLaunchAtLogin(registryService, processService);

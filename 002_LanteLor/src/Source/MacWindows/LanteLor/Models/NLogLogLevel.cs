@@ -34,7 +34,7 @@ namespace LanteLor.Models
 
         public static IList<LogLevel> GetLogLevel()
         {
-            return LogManager.Configuration.LoggingRules.Select(r => r.Levels.First()).ToList();
+            return LogManager.Configuration.LoggingRules.Select(r => r.Levels.FirstOrDefault()).ToList();
         }
 
         public static void SetVerboseLogging(bool on)
@@ -51,7 +51,7 @@ namespace LanteLor.Models
 
         public static bool VerboseLogging
         {
-            get { return GetLogLevel().Contains(LogLevel.Debug); }
+            get { return LogManager.Configuration.LoggingRules.Any(r => r.IsLoggingEnabledForLevel(LogLevel.Debug)); }
         }
     }
 }
