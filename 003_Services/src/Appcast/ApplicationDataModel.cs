@@ -18,7 +18,7 @@ namespace AutoUpdateService.Appcast
         {
             get
             {
-                return DatePublished.ToString(TimestampFormat);
+                return DatePublished.ToString(TimestampFormat, CultureInfo.InvariantCulture);
             }
             private set
             {

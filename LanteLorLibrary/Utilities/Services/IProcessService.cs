@@ -7,7 +7,8 @@ namespace LanteLorLibrary.Utilities.Services
     {
         bool IsRunning(string processName);
 
-        /// <summary>Runs the command, waits for it to end, and returns what it wrote (and its error output if asked).</summary>
+        /// <summary>Runs the command, waits for it to end, and returns what it wrote (and its error output if asked);
+        /// throws when it ends with an exit code other than 0.</summary>
         string RunCommandGetOutput(string fileName, string arguments, bool includeErrorOutput);
 
         bool IsAdministrator();

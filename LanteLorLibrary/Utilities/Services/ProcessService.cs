@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.Security.Principal;
 
@@ -39,6 +40,11 @@ namespace LanteLorLibrary.Utilities.Services
                 var error = includeErrorOutput ? process.StandardError.ReadToEndAsync() : null;
                 var output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    throw new InvalidOperationException($"{fileName} exited with code {process.ExitCode}: {output}");
+                }
+
                 return error == null ? output : output + error.Result;
             }
         }

@@ -183,6 +183,15 @@ namespace LanteLor.Tests.Update
             Assert.False(UpdateRegistryUtilities.ShouldNotifyOfUpdate(registry));
         }
 
+        [Fact]
+        public async Task AFailedInstallIsNoSuccess()
+        {
+            processes.ExitCode = 1;
+
+            Assert.False(await Update($"{InstalledVersion.Major + 1}.0.0"));
+            Assert.Single(processes.Commands);
+        }
+
         /// <summary>Stands in for CNG's ECDSA, which Mono lacks; remembers the files it was asked to hash.</summary>
         private class FakeSignatureService : IDsaSignatureService
         {
@@ -200,11 +209,12 @@ namespace LanteLor.Tests.Update
             public bool Verify(byte[] fileHash, byte[] signature) => Valid;
         }
 
-        /// <summary>Stands in for msiexec, which this machine lacks; the app counts as running.</summary>
+        /// <summary>Stands in for msiexec, which this machine lacks: a process that exits with <see cref="ExitCode"/>; the app counts as running.</summary>
         private class FakeProcessService : IProcessService
         {
             public readonly List<string> Commands = new List<string>();
             public string InstalledPackage;
+            public int ExitCode;
 
             public bool IsRunning(string processName) => processName == "LanteLor";
 
@@ -212,7 +222,7 @@ namespace LanteLor.Tests.Update
             {
                 Commands.Add($"{fileName} {arguments}");
                 InstalledPackage = File.ReadAllText(arguments.Split('"')[1]);
-                return "";
+                return new ProcessService(null, null).RunCommandGetOutput("sh", $"-c \"exit {ExitCode}\"", false);
             }
 
             public bool IsAdministrator() => throw new NotSupportedException();

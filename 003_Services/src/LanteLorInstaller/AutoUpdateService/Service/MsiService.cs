@@ -6,6 +6,7 @@ using Common.Logging;
 using System;
 using System.IO;
 using System.Linq;
+using System.ServiceProcess;
 
 namespace AutoUpdateService.Services
 {
@@ -58,7 +59,7 @@ namespace AutoUpdateService.Services
 
             if (msiServer != null)
             {
-                return msiServer.CanShutdown;
+                return msiServer.Status == ServiceControllerStatus.Running;
             }
 
             return false;
