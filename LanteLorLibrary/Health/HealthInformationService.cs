@@ -103,12 +103,19 @@ namespace LanteLorLibrary.Health
 
             if (updateService != null)
             {
-                if (checkForOsUpdates || updateService.IsOperatingSystemUpToDate == null)
+                try
                 {
-                    await updateService.CheckForUpdates(false);
-                }
+                    if (checkForOsUpdates || updateService.IsOperatingSystemUpToDate == null)
+                    {
+                        await updateService.CheckForUpdates(false);
+                    }
 
-                data.IsOperatingSystemUpToDate = updateService.IsOperatingSystemUpToDate;
+                    data.IsOperatingSystemUpToDate = updateService.IsOperatingSystemUpToDate;
+                }
+                catch (Exception e)
+                {
+                    logger.Error("Could not collect the OS updates health fact", e);
+                }
             }
 
             if (valnovanConnectService != null)

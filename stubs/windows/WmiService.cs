@@ -16,7 +16,7 @@ namespace LanteLorLibrary.Utilities.Services
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         private static readonly Regex Condition = new Regex(
-            @"^\s*(?<property>\w+)\s*(?<operator>=|<>|!=)\s*(?:'(?<value>[^']*)'|""(?<value>[^""]*)""|(?<value>\S+))\s*$");
+            @"^\s*(?<property>\w+)\s*(?<operator>=|<>|!=)\s*(?:'(?<value>(?:[^'\\]|\\.)*)'|""(?<value>(?:[^""\\]|\\.)*)""|(?<value>\S+))\s*$");
 
         public IList<IDictionary<string, object>> Query(string wmiNamespace, string query)
         {
@@ -50,7 +50,8 @@ namespace LanteLorLibrary.Utilities.Services
             }
 
             var property = match.Groups["property"].Value;
-            var value = match.Groups["value"].Value;
+            // a backslash escapes the character after it in a string
+            var value = Regex.Replace(match.Groups["value"].Value, @"\\(.)", "$1");
             var equal = match.Groups["operator"].Value == "=";
             // WMI compares strings without regard to case
             return instance => equal == string.Equals(

@@ -49,7 +49,7 @@ namespace LanteLorLibrary.Utilities.Services
 
         public bool IsPasswordSet(string userName)
         {
-            return wmiService.Query(@"root\cimv2", $"SELECT PasswordRequired FROM Win32_UserAccount WHERE Name = '{userName}'")
+            return wmiService.Query(@"root\cimv2", $"SELECT PasswordRequired FROM Win32_UserAccount WHERE Name = '{userName.Replace("\\", "\\\\").Replace("'", "\\'")}'")
                 .Any(account => account.TryGetValue("PasswordRequired", out var required) && required as bool? == true);
         }
     }

@@ -34,6 +34,7 @@ namespace LanteLor.Tests.Health
         [InlineData("no antivirus")]
         [InlineData("volume not encrypted")]
         [InlineData("no password")]
+        [InlineData("apostrophe in user name")]
         public async Task FullHealthCheckAnswersFromTheRegistryAndTheHostFile(string change)
         {
             var hostChanges = new Dictionary<string, string[]>
@@ -41,7 +42,8 @@ namespace LanteLor.Tests.Health
                 { "pending update", new[] { "\"pendingUpdates\": []", "\"pendingUpdates\": [ { \"title\": \"2026-12 Cumulative Update\" } ]" } },
                 { "no antivirus", new[] { "{ \"displayName\": \"Windows Defender\"", "{ \"displayName\": \"Other Antivirus\"" } },
                 { "volume not encrypted", new[] { "\"ProtectionStatus\": 1", "\"ProtectionStatus\": 0" } },
-                { "no password", new[] { "\"PasswordRequired\": true", "\"PasswordRequired\": false" } }
+                { "no password", new[] { "\"PasswordRequired\": true", "\"PasswordRequired\": false" } },
+                { "apostrophe in user name", new[] { "\\\\user\"", "\\\\o'neill\"", "\"Name\": \"user\"", "\"Name\": \"o'neill\"" } }
             };
             using (var machine = new MachineState(hostChanges.TryGetValue(change, out var replacements) ? replacements : new string[0]).Healthy())
             {
@@ -53,7 +55,7 @@ namespace LanteLor.Tests.Health
                 var data = (HealthCheckData)await Reporter().PerformHealthCheck("", false, CommunicationScheme.Http, "https://example.test", "firefox.exe", desktopSessionKey: "dsk-1");
 
                 Assert.Equal(Environment.MachineName, data.DeviceName);
-                Assert.Equal("user", data.UserName);
+                Assert.Equal(change == "apostrophe in user name" ? "o'neill" : "user", data.UserName);
                 Assert.Equal("Microsoft Windows 10 Pro", data.OperatingSystemName);
                 Assert.Equal("10.0.19045.0", data.OperatingSystemVersion);
                 Assert.Equal(change != "pending update", data.IsOperatingSystemUpToDate);
@@ -78,6 +80,18 @@ namespace LanteLor.Tests.Health
                     Assert.True((await reporter.PerformHealthCheck("", false)).IsOperatingSystemUpToDate);
                     Assert.False((await reporter.PerformHealthCheck("", true)).IsOperatingSystemUpToDate);
                 }
+            }
+        }
+
+        [Fact]
+        public async Task AFailingUpdateSearchLeavesOnlyItsFactNull()
+        {
+            using (new MachineState().Healthy())
+            {
+                var data = await Reporter(new FailingUpdateService()).PerformHealthCheck("", true);
+
+                Assert.Null(data.IsOperatingSystemUpToDate);
+                Assert.True(data.IsFirewallEnabled);
             }
         }
 
@@ -147,7 +161,7 @@ namespace LanteLor.Tests.Health
         private static string Sha256Hex(string text) =>
             BitConverter.ToString(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLowerInvariant();
 
-        private static DeviceHealthReporter Reporter()
+        private static DeviceHealthReporter Reporter(IUpdateService updateService = null)
         {
             // as App joins it, without Valnovan Connect
             var registryService = new RegistryService();
@@ -156,7 +170,7 @@ namespace LanteLor.Tests.Health
             var systemService = new SystemService();
             var userService = new UserService(processService, registryService, null, null);
             var healthInformationService = new HealthInformationService(typeof(HealthCheckTests).Assembly,
-                new UpdateService(new UpdateApi()),
+                updateService ?? new UpdateService(new UpdateApi()),
                 new SecurityAgentScanner(wmiService, registryService, SecurityAgents),
                 registryService,
                 wmiService,
@@ -173,6 +187,13 @@ namespace LanteLor.Tests.Health
                 null);
             return new DeviceHealthReporter(healthInformationService, null, new SerializeService(),
                 new ConfigurationService(processService, registryService, new AutoUpdaterStateService(systemService)));
+        }
+
+        private class FailingUpdateService : IUpdateService
+        {
+            public bool? IsOperatingSystemUpToDate => null;
+
+            public Task CheckForUpdates(bool online) => throw new InvalidOperationException("Windows Update search failed");
         }
     }
 }
