@@ -13,7 +13,7 @@ using Xunit;
 namespace LanteLor.Tests.App
 {
     /// <summary>
-    /// The app's three JSON resources through the app's own loaders (linked from 002_LanteLor, no WPF),
+    /// The app's three JSON resources through the app's own loaders (linked from LanteLor, no WPF),
     /// checked against the localisation .resx.
     /// </summary>
     public class ResourceTests
