@@ -27,9 +27,8 @@ namespace AutoUpdateService
                 logger.Info("Checking for updates...");
                 
                 var url = "https://dl.melmerex.com/LanteLor-appcast-v3-windows-latest.json";
-                var pubKey = Constants.AutoUpdater.DsaPublicKey;
 
-                await UpdaterService.Update(url, pubKey);
+                await UpdaterService.Update(url, Constants.AutoUpdater.DsaPublicKey);
 
                 logger.Info("Finished update check.");
             }

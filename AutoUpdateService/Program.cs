@@ -200,7 +200,7 @@ namespace AutoUpdateService
                 
                 SystemService systemService = new SystemService();
 
-                var dsaSignatureService = new DsaSignatureService(new HashingService(), "MFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAE2JnlgrrmwHPoKmOxZ2dNzZRpVMznZVSAVGihK8wtmCYsNv6JAANGhmZN1RnQ4B40WAZqItIcj4HPTkBRE9FkVQ==");
+                var dsaSignatureService = new DsaSignatureService(new HashingService(), Constants.AutoUpdater.DsaPublicKey);
 
                 var win32 = new Win32Wrapper();
                 var marshalWrapper = new MarshalWrapper();
@@ -213,12 +213,12 @@ namespace AutoUpdateService
                 var mutex = new MutexAdapter();
                 var filesystemService = new FilesystemService();
 
-                var msiSrv = new MsiService(authenticodeCertService, serviceController, mutex, filesystemService);
+                var msiService = new MsiService(authenticodeCertService, serviceController, mutex, filesystemService);
 
                 var threadAdapter = new ThreadAdapter();
 
                 var updaterService = new UpdaterService(updaterDownloadService, FileService, systemService,
-                    RegistryService, dsaSignatureService, ProcessService, AppCommunicationService, msiSrv, threadAdapter);
+                    RegistryService, dsaSignatureService, ProcessService, AppCommunicationService, msiService, threadAdapter);
 
                 DuoAppUpdater duoAppUpdater = new DuoAppUpdater(updaterService);
                 duoAppUpdater.Run().Wait();

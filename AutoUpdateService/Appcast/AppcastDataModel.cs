@@ -5,7 +5,7 @@ namespace AutoUpdateService.Appcast
     [DataContract]
     public class AppcastDataModel : IAppcastDataModel
     {
-        [DataMember(Name = ("application"), IsRequired = (true))]
+        [DataMember(Name = "application", IsRequired = true)]
         public ApplicationDataModel Application { get; private set; }
     }
 }

@@ -10,10 +10,10 @@ namespace AutoUpdateService.Appcast
     {
         private static string TimestampFormat = "yyyy-MM-dd HH:mm:ss";
 
-        [DataMember(Name = ("name"), IsRequired = (true))]
+        [DataMember(Name = "name", IsRequired = true)]
         public string Name { get; private set; }
 
-        [DataMember(Name = ("datePublished"), IsRequired = (true))]
+        [DataMember(Name = "datePublished", IsRequired = true)]
         public string DatePublishedString
         {
             get
@@ -29,22 +29,22 @@ namespace AutoUpdateService.Appcast
         [IgnoreDataMember]
         public DateTime DatePublished { get; private set; }
 
-        [DataMember(Name = ("minimumSystemVersion"), IsRequired = (true))]
+        [DataMember(Name = "minimumSystemVersion", IsRequired = true)]
         public string MinimumSystemVersion { get; private set; }
 
-        [DataMember(Name = ("version"), IsRequired = (true))]
+        [DataMember(Name = "version", IsRequired = true)]
         public string Version { get; private set; }
 
-        [DataMember(Name = ("url"), IsRequired = (true))]
+        [DataMember(Name = "url", IsRequired = true)]
         public Uri Url { get; private set; }
 
-        [DataMember(Name = ("sizeInBytes"), IsRequired = (true))]
+        [DataMember(Name = "sizeInBytes", IsRequired = true)]
         public int SizeInBytes { get; private set; }
 
-        [DataMember(Name = ("windowsDsaSignature"), IsRequired = (true))]
+        [DataMember(Name = "windowsDsaSignature", IsRequired = true)]
         public string WindowsDsaSignature { get; private set; }
 
-        [DataMember(Name = ("notifyUser"), IsRequired = (true))]
+        [DataMember(Name = "notifyUser", IsRequired = true)]
         public bool NotifyUser { get; private set; }
 
         public override string ToString()

@@ -4,6 +4,6 @@ namespace AutoUpdateService.Services
 {
     public interface IUpdaterService
     {
-        Task<bool> Update(string appcastUrl, string currentAppVersion);
+        Task<bool> Update(string appcastUrl, string dsaPublicKey);
     }
 }

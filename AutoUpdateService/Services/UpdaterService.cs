@@ -38,7 +38,6 @@ namespace AutoUpdateService.Services
             DownloadService = downloadService;
             FileService = fileService;
             SignatureService = signatureService;
-            DownloadService = downloadService;
             SystemService = systemService;
             RegistryService = registryService;
             ProcessService = processService;
@@ -69,7 +68,7 @@ namespace AutoUpdateService.Services
             return true;
         }
 
-        public async Task<bool> Update(string appcastUrl, string currentAppVersion)
+        public async Task<bool> Update(string appcastUrl, string dsaPublicKey)
         {
             string downloadPath = "";
             bool success = false;
