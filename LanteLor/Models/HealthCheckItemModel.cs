@@ -42,9 +42,9 @@ namespace LanteLor.Models
         {
             ImageWidth = 32;
             ImageHeight = 32;
-            var rem_entity_name = entity.ToString();
-            StatusText[HealthStatus.Ok] = healthStatusResources.RetrieveStatusText(rem_entity_name, HealthStatus.Ok);
-            StatusText[HealthStatus.Critical] = healthStatusResources.RetrieveStatusText(rem_entity_name, HealthStatus.Critical);
+            var entityName = entity.ToString();
+            StatusText[HealthStatus.Ok] = healthStatusResources.RetrieveStatusText(entityName, HealthStatus.Ok);
+            StatusText[HealthStatus.Critical] = healthStatusResources.RetrieveStatusText(entityName, HealthStatus.Critical);
         }
     }
 }

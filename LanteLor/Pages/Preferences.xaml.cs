@@ -170,8 +170,8 @@ namespace LanteLor.Pages
         private void ToggleAutoUpdatesDescription(bool selected)
         {
             autoUpdatesDescription.Text = selected ?
-                autoUpdatesDescription.Text = LocalizationResources.Preferences_AutoUpdatesEnabledDescription :
-                autoUpdatesDescription.Text = LocalizationResources.Preferences_AutoUpdatesDisabledDescription;
+                LocalizationResources.Preferences_AutoUpdatesEnabledDescription :
+                LocalizationResources.Preferences_AutoUpdatesDisabledDescription;
         }
 
         private void ToggleAutoUpdatesSetting()

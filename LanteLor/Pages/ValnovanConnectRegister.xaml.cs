@@ -41,7 +41,7 @@ namespace LanteLor.Pages
                 servers.Add(targetDngUrl);
 
                 NavigationService.Navigate(new ValnovanConnectRegisteredServers(store, valnovanConnectService, servers));
-            };
+            }
         }
 
         private void RegisterHostname_KeyDown(object sender, KeyEventArgs args)

@@ -102,11 +102,9 @@ namespace LanteLor.Pages
 
             if (differences.Any())
             {
-                var exceptionItems = new ObservableCollection<RegisteredServerItem>(incomingItems.ToList());
-
                 // Need to do this to maintain ordering to handle API responses that are not ordered alphabetically
                 registeredServers.Clear();
-                foreach (var item in exceptionItems)
+                foreach (var item in incomingItems)
                 {
                     registeredServers.Add(item);
                 }
@@ -118,7 +116,7 @@ namespace LanteLor.Pages
             return new ObservableCollection<RegisteredServerItem>(servers.Where(s => !string.IsNullOrWhiteSpace(s)).Select(r => new RegisteredServerItem
             {
                 ServerHostname = r,
-            }).ToList()); ;
+            }).ToList());
         }
     }
 }
